@@ -1,0 +1,12 @@
+namespace DriverFaceService.Servico.BI.Entidade
+{
+    public class ConstanteFacial
+    {
+        public enum Eventos
+        {
+            PortaAberta = 1,
+            PortaFechada = 0,
+            PortaViolada = 5,
+        }
+    }
+}

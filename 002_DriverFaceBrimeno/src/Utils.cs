@@ -1,0 +1,129 @@
+using DriverFaceBrimeno.Controller;
+using DriverFaceBrimeno.Service;
+using System;
+using System.IO;
+using System.Threading;
+
+namespace DriverFaceBrimeno
+{
+    public class Utils
+    {
+        /// <summary>
+        /// One unnamed mutex shared by every log method. It keeps threads of this process from
+        /// writing log files at the same moment.
+        /// </summary>
+        private static Mutex mutexErro = new Mutex(false);
+
+        #region Gerar Arquivo de Log 
+
+        public void LogError(Exception ex, string mensage = "", string NumSerie = "")
+        {
+            mutexErro.WaitOne();
+            // Write failures are swallowed so that logging never throws into the caller.
+            try
+            {
+                using (StreamWriter writer = new StreamWriter(FileNameLog(SearchPath(), "Error", NumSerie), true))
+                {
+                    writer.WriteLine("[" + DateTime.Now.ToString("dd/MM/yyyy HH:mm:ss") + (mensage != "" ? "] - " + mensage : "]") + " - ex.Message: " + ex.Message);
+                }
+            }
+            catch (Exception) { }
+            finally { mutexErro.ReleaseMutex(); }
+        }
+
+        public void LogError(string mensage, string NumSerie = "")
+        {
+            mutexErro.WaitOne();
+            try
+            {
+                using (StreamWriter writer = new StreamWriter(FileNameLog(SearchPath(), "Error", NumSerie), true))
+                {
+                    writer.WriteLine("[" + DateTime.Now.ToString("dd/MM/yyyy HH:mm:ss") + "] - " + mensage);
+                }
+            }
+            catch (Exception) { }
+            finally { mutexErro.ReleaseMutex(); }
+        }
+
+        public void LogInfo(string message, string numSerie = "")
+        {
+            try
+            {
+                mutexErro.WaitOne();
+                var filePath = FileNameLog(SearchPath(), "Info", numSerie);
+                var fullMessage = $"[{DateTime.Now:dd/MM/yyyy HH:mm:ss}] - {message}";
+
+                using (var writer = new StreamWriter(filePath, true))
+                {
+                    writer.WriteLine(fullMessage);
+                }
+            }
+            catch { }
+            finally { mutexErro.ReleaseMutex(); }
+        }
+
+        public void LogSenior(string mensage, string NumSerie = "")
+        {
+            mutexErro.WaitOne();
+            try
+            {
+                using (StreamWriter writer = new StreamWriter(FileNameLog(SearchPath(), "CommunicationSenior", NumSerie), true))
+                {
+                    writer.WriteLine("[" + DateTime.Now.ToString("dd/MM/yyyy HH:mm:ss") + "] - " + mensage);
+                }
+            }
+            catch { }
+            finally { mutexErro.ReleaseMutex(); }
+        }
+
+        static string FileNameLog(string path, string tipo, string NumSerie = "")
+        {
+            bool flag = false;
+            int fileNumber = 1;
+            string fileNumberFormat = fileNumber > 1 ? " (" + fileNumber.ToString() + ")" : "";
+            String _file = path + @"\" + tipo + (NumSerie != "" ? " - [" + NumSerie + "] " : "") + fileNumberFormat + ".txt";
+
+            // Stops at the first name that is missing or still within the size cap. For example,
+            // an oversized "Error.txt" moves on to "Error_2.txt", then "Error_3.txt". With a
+            // serial number, "Error - [X] .txt" becomes "Error - [X] _2.txt".
+            do
+            {
+                if (!File.Exists(_file))
+                {
+                    flag = true;
+                }
+                else
+                {
+                    FileInfo fileInfo = new FileInfo(_file);
+                    // 104857600 bytes = 100 × 1024 × 1024, a 100 MiB cap per file.
+                    if (fileInfo.Length > 104857600)
+                    {
+                        fileNumber++;
+                        _file = path + @"\" + tipo + (NumSerie != "" ? " - [" + NumSerie + "] " : "") + fileNumberFormat + "_" + fileNumber.ToString() + ".txt";
+                    }
+                    else
+                    {
+                        flag = true;
+                    }
+                }
+            } while (!flag);
+
+            return _file;
+        }
+
+        private string SearchPath()
+        {
+            // Gives one folder per day, e.g. "<LogCaminho>\20240131". It falls back to C:\Temp
+            // only when LogCaminho is null.
+            String _path = (Manager.GetInstance().regs.LogCaminho ?? @"C:\Temp") + @"\" + DateTime.Now.ToString("yyyyMMdd");
+
+            if (!Directory.Exists(_path))
+            {
+                Directory.CreateDirectory(_path);
+            }
+            return _path;
+        }
+
+        #endregion
+    }
+}

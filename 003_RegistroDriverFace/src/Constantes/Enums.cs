@@ -1,0 +1,12 @@
+namespace RegistroDriverFace.Constantes
+{
+    class Enums
+    {
+        public Enums() { }
+        public enum TipoProjeto
+        {
+            RondaX = 1,
+            RondaXT = 2            
+        }
+    }
+}
