@@ -81,7 +81,7 @@ namespace DriverFaceBrimeno
             bool flag = false;
             int fileNumber = 1;
             string fileNumberFormat = fileNumber > 1 ? " (" + fileNumber.ToString() + ")" : "";
-            String _file = path + @"\" + tipo + (NumSerie != "" ? " - [" + NumSerie + "] " : "") + fileNumberFormat + ".txt";
+            String _file = Path.Combine(path, tipo + (NumSerie != "" ? " - [" + NumSerie + "] " : "") + fileNumberFormat + ".txt");
 
             // Stops at the first name that is missing or still within the size cap. For example,
             // an oversized "Error.txt" moves on to "Error_2.txt", then "Error_3.txt". With a
@@ -99,7 +99,7 @@ namespace DriverFaceBrimeno
                     if (fileInfo.Length > 104857600)
                     {
                         fileNumber++;
-                        _file = path + @"\" + tipo + (NumSerie != "" ? " - [" + NumSerie + "] " : "") + fileNumberFormat + "_" + fileNumber.ToString() + ".txt";
+                        _file = Path.Combine(path, tipo + (NumSerie != "" ? " - [" + NumSerie + "] " : "") + fileNumberFormat + "_" + fileNumber.ToString() + ".txt");
                     }
                     else
                     {
@@ -115,7 +115,7 @@ namespace DriverFaceBrimeno
         {
             // Gives one folder per day, e.g. "<LogCaminho>\20240131". It falls back to C:\Temp
             // only when LogCaminho is null.
-            String _path = (Manager.GetInstance().regs.LogCaminho ?? @"C:\Temp") + @"\" + DateTime.Now.ToString("yyyyMMdd");
+            String _path = Path.Combine(Manager.GetInstance().regs.LogCaminho ?? @"C:\Temp", DateTime.Now.ToString("yyyyMMdd"));
 
             if (!Directory.Exists(_path))
             {

@@ -29,6 +29,7 @@ namespace RegistroDriverFace
                     {
                         object? projetoValue = driverFacialKey.GetValue("Projeto");
                         registro.Projeto = projetoValue is int i ? i : 0;
+                        registro.TempoComunicacaoInicial = driverFacialKey.GetValue("TempoComunicacaoInicial") is int tempo ? tempo : 0;
 
                         string? portaStr = driverFacialKey.GetValue("PortaLeitor", "")?.ToString();
                         registro.PortaLeitor = int.TryParse(portaStr, out int p) ? new Porta(p) : null;

@@ -7,7 +7,7 @@ using DriverFaceService.Facial.WebSocket.Eventos;
 using DriverFaceService.Provedor;
 using DriverFaceService.Provedor.Entidade;
 using DriverFaceService.Servico.BI.Entidade;
-using DriverFaceService.Servico.BI.Entidade.Extensiveis;
+using static DriverFaceService.Servico.BI.Entidade.Extensiveis;
 using DriverFaceBrimeno.Entity;
 using System;
 using System.Collections.Generic;
@@ -23,6 +23,11 @@ namespace DriverFaceService.Servico.Online
 
         #region Variaveis e propriedades
 
+
+        /// <summary>
+        /// Serial used for the log lines that belong to no reader.
+        /// </summary>
+        public const string LEITOR_VAZIO = "";
 
         private WebSocketServer wssv;
         private readonly Mutex mutex = new Mutex();

@@ -1927,7 +1927,7 @@ namespace DriverFaceService.Servico.Online
                 }
                 Provedor.Entidade.Conexao conexao = new Provedor.Entidade.Conexao();
                 // The SQLite file lives under the install path's DB folder.
-                conexao.NomeBanco = registro.CaminhoInstalacao + "\\DB\\DriverFaceBrimeno.db";
+                conexao.NomeBanco = Path.Combine(registro.CaminhoInstalacao, "DB", "DriverFaceBrimeno.db");
                 conexao.Usuario = "";
                 conexao.Senha = "";
                 conexao.TipoBanco = 1;

@@ -1,0 +1,9 @@
+namespace DriverFaceBrimeno.Entity
+{
+    /// <summary>
+    /// Person listed by the patrol system.
+    /// </summary>
+    public class PersonRonda
+    {
+    }
+}
