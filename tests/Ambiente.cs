@@ -29,7 +29,7 @@ namespace DriverFaceTests
                 ["LogCaminho"] = Path.Combine(Pasta, "Logs"),
                 ["CaminhoInstalacao"] = Pasta,
                 ["PortaLeitor"] = PortaLeitor,
-                ["TempoComunicacaoInicial"] = 500,
+                ["TempoComunicacaoInicial"] = 2000,
                 ["DriverKey"] = "driver-teste",
                 ["PartnerKey"] = "partner-teste",
                 ["UrlDBSenior"] = $"http://127.0.0.1:{PortaPlataforma}/",
@@ -40,7 +40,11 @@ namespace DriverFaceTests
             ConexaoDao.GetInstance(new Conexao { NomeBanco = Banco, Usuario = "", Senha = "", TipoBanco = 1 });
         }
 
-        public static void Preparar()
+        /// <summary>
+        /// Runs before any test, so the driver's singletons never read other settings.
+        /// </summary>
+        [System.Runtime.CompilerServices.ModuleInitializer]
+        internal static void Preparar()
         {
         }
 

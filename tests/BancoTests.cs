@@ -9,11 +9,6 @@ namespace DriverFaceTests
     /// </summary>
     public class BancoTests
     {
-        public BancoTests()
-        {
-            Ambiente.Preparar();
-        }
-
         [Fact]
         public void LeitorInseridoAtualizadoListadoEExcluido()
         {

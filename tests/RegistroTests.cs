@@ -11,7 +11,6 @@ namespace DriverFaceTests
     {
         private static void ComArquivo(Action<string> teste)
         {
-            Ambiente.Preparar();
             var anterior = Environment.GetEnvironmentVariable("DRIVERFACE_REGISTRY");
             var arquivo = Path.Combine(Ambiente.Pasta, "registro-" + Guid.NewGuid() + ".json");
             File.WriteAllText(arquivo, @"{ ""HKEY_LOCAL_MACHINE\\SOFTWARE"": {} }");

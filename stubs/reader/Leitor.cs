@@ -42,6 +42,9 @@ namespace LeitorStub
             var leitor = new Leitor(serial);
             await leitor.socket.ConnectAsync(new Uri($"ws://127.0.0.1:{porta}/pub/chat"), CancellationToken.None);
             _ = Task.Run(leitor.Receber);
+            // websocket-sharp's server fails (PlatformNotSupportedException off .NET Framework) on
+            // a message that arrives before it has finished opening the session, so reg waits.
+            await Task.Delay(500);
             await leitor.Enviar(new JsonObject
             {
                 ["cmd"] = "reg",

@@ -32,6 +32,7 @@ namespace DriverFaceBrimeno.Service
             {
                 this.urlWebSocket = UrlWebSocket;
                 this.driverKey = DriverKey;
+                clientWebSocket = new ClientWebSocket();
                 await clientWebSocket.ConnectAsync(new Uri(UrlWebSocket + "?driver_key=" + DriverKey), CancellationToken.None);
                 new Utils().LogInfo("[WEBSOCKET] Comunicação iniciada");
                 // Only after a reconnect are subscribers asked to report the devices as online
@@ -67,8 +68,7 @@ namespace DriverFaceBrimeno.Service
             {
                 if (clientWebSocket.State == WebSocketState.Open)
                 {
-                    // Disposing the client is not a close handshake. The same instance is later
-                    // reused by Start after an error restart.
+                    // Disposing the client is not a close handshake. Start connects a new one.
                     clientWebSocket.Dispose();
                     new Utils().LogInfo("[WEBSOCKET] Comunicação finalizada");
                 }
