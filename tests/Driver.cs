@@ -72,5 +72,42 @@ namespace DriverFaceTests
         {
             return Plataforma.AdicionarPendencia(dispositivo, lista, item);
         }
+
+        /// <summary>
+        /// Waits for the pendency to be finalized and tells whether it succeeded.
+        /// </summary>
+        public static bool Finalizada(int pendencia, int segundos = 20)
+        {
+            var id = $"\"pendencyId\":{pendencia}";
+            bool Contem(string corpo) => corpo.Contains(id + ",") || corpo.Contains(id + "}");
+            Esperar(() => Postados("pendency/success").Concat(Postados("pendency/update")).Any(Contem), segundos);
+            return Postados("pendency/success").Any(Contem);
+        }
+
+        /// <summary>
+        /// Empties the people, cards and commands the driver keeps, for a test that starts clean.
+        /// </summary>
+        public static void LimparBanco()
+        {
+            using var banco = new System.Data.SQLite.SQLiteConnection($"Data Source={Ambiente.Banco}");
+            banco.Open();
+            using var comando = banco.CreateCommand();
+            comando.CommandText = "DELETE FROM PessoaLeitorFacial; DELETE FROM Comandos; DELETE FROM CartaoLeitorFacial;";
+            comando.ExecuteNonQuery();
+        }
+
+        public static long Contar(string tabela)
+        {
+            using var banco = new System.Data.SQLite.SQLiteConnection($"Data Source={Ambiente.Banco}");
+            banco.Open();
+            using var comando = banco.CreateCommand();
+            comando.CommandText = $"SELECT COUNT(*) FROM {tabela}";
+            return (long)comando.ExecuteScalar()!;
+        }
+
+        public static JsonArray Cartoes(params (string Numero, string Tecnologia)[] cartoes)
+        {
+            return new JsonArray(cartoes.Select(c => (JsonNode)new JsonObject { ["cardNumber"] = c.Numero, ["cardTechnology"] = c.Tecnologia }).ToArray());
+        }
     }
 }

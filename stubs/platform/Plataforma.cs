@@ -95,6 +95,14 @@ namespace PlataformaStub
         }
 
         /// <summary>
+        /// The pendencies not yet finalized, as their JSON.
+        /// </summary>
+        public List<string> Pendentes
+        {
+            get { lock (pendencias) return pendencias.Select(p => p.Item.ToJsonString()).ToList(); }
+        }
+
+        /// <summary>
         /// Drops the driver's WebSocket, as a platform restart would.
         /// </summary>
         public void DerrubarWebSocket()
