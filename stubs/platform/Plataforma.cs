@@ -28,6 +28,11 @@ namespace PlataformaStub
 
         private readonly WebApplication app;
         private readonly JsonObject dados;
+
+        /// <summary>
+        /// The data served, as read from the data file; what a caller changes is served from then on.
+        /// </summary>
+        public JsonObject Dados => dados;
         private readonly string pastaFotos;
         private readonly List<(long Dispositivo, string Lista, JsonObject Item)> pendencias = new();
         private readonly List<WebSocket> sockets = new();
