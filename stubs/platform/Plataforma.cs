@@ -1,6 +1,7 @@
 // Stand-in for the cloud access-control platform the driver serves. It is not the platform: it
 // serves the driver, the devices, areas, people, cards and photos of its data file, answers access
-// requests from that data (a card it knows on the device is valid, any other denied), keeps
+// requests from that data (a card it knows on the device is valid, any other denied; a person's
+// personCheckLevel and currentOwnerLocation, when the data has them, go with the answer), keeps
 // pendencies in memory and pushes their notices on the WebSocket the driver holds, and prints
 // (and keeps) every POST it receives. Pendencies are added with
 //   POST /_pendency {"deviceId": 1, "list": "IncludePhoto", "item": {...}}
@@ -197,8 +198,8 @@ namespace PlataformaStub
                 {
                     ["accessType"] = dono != null ? "ACCESS_VALID" : "ACCESS_DENIED",
                     ["personId"] = dono?["personId"]!.DeepClone() ?? 0,
-                    ["personCheckLevel"] = false,
-                    ["currentOwnerLocation"] = null,
+                    ["personCheckLevel"] = dono?["personCheckLevel"]?.DeepClone() ?? false,
+                    ["currentOwnerLocation"] = dono?["currentOwnerLocation"]?.DeepClone(),
                 });
             });
             app.MapPost("/pendency/success", async (HttpRequest request) => Remover(await Guardar(request)));

@@ -435,6 +435,7 @@ namespace DriverFaceService.Servico.Online
                     var respostaAcesso = OnlineControllerFace.GetInstance().manager.SolicitarAcesso(idReader, acesso.enrollid).Result;
                     if (LiberarAcesso(leitor, respostaAcesso, dataHoraLeitor))
                     {
+                        leitor.acessoAtual.Resposta = respostaAcesso.accessType == "ACCESS_VALID" ? respostaAcesso : null;
                         OnlineControllerFace.GetInstance().manager.NotificarAcesso(GerarNotificacaoOnline(leitor, acesso.enrollid, respostaAcesso, dataHora));
                     }
                 }
