@@ -25,14 +25,16 @@ namespace DriverFaceTests
         }
 
         /// <summary>
-        /// Sends the record and returns the reader's answer and what the platform got meanwhile.
+        /// Sends the record and returns the reader's answer (the access, else the acknowledgement
+        /// every record ends with) and what the platform got meanwhile.
         /// </summary>
         private async Task<(JsonObject Resposta, List<(string Caminho, string Corpo)> Postado)> Registro(Func<Task> envio, string caminho)
         {
             int recebidas = leitor.Recebidos.Count, postados = Driver.Plataforma.Recebidos.Count;
             await envio();
-            Driver.Esperar(() => leitor.Recebidos.Skip(recebidas).Any(m => (string?)m["ret"] == "sendlog") && Driver.Postados(caminho, postados).Any());
-            return (leitor.Recebidos.Skip(recebidas).First(m => (string?)m["ret"] == "sendlog"), Driver.Plataforma.Recebidos.Skip(postados).ToList());
+            Driver.Esperar(() => leitor.Recebidos.Skip(recebidas).Any(m => (int?)m["logindex"] == leitor.LogIndex) && Driver.Postados(caminho, postados).Any());
+            var respostas = leitor.Recebidos.Skip(recebidas).Where(m => (string?)m["ret"] == "sendlog").ToList();
+            return (respostas.FirstOrDefault(m => m["access"] != null) ?? respostas.First(), Driver.Plataforma.Recebidos.Skip(postados).ToList());
         }
 
         private static JsonObject Acesso(List<(string Caminho, string Corpo)> postado)
@@ -94,9 +96,8 @@ namespace DriverFaceTests
             var (_, postado) = await Registro(() => leitor.EnviarPorta(5), "notify/device/event");
             Assert.Contains("DOOR_OPENED", postado.Single(p => p.Caminho == "notify/device/event").Corpo);
 
-            int recebidas = leitor.Recebidos.Count;
             await leitor.EnviarPorta(0);
-            Driver.Esperar(() => leitor.Recebidos.Skip(recebidas).Any(m => (string?)m["ret"] == "sendlog"));
+            Driver.Esperar(() => leitor.Recebidos.Any(m => (int?)m["logindex"] == leitor.LogIndex));
             Assert.Null(Driver.Leitor.acessoAtual.Resposta);
 
             (_, postado) = await Registro(() => leitor.EnviarPorta(5), "notify/device/event");

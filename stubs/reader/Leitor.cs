@@ -32,6 +32,11 @@ namespace LeitorStub
 
         public DateTime Relogio => DateTime.Now + ajusteRelogio;
 
+        /// <summary>
+        /// The logindex of the last sendlog.
+        /// </summary>
+        public int LogIndex => logIndex;
+
         private Leitor(string serial)
         {
             Serial = serial;
@@ -63,7 +68,7 @@ namespace LeitorStub
         }
 
         /// <summary>
-        /// Records stored on the reader, as getalllog returns them.
+        /// Stores a record, as if logged earlier, for getalllog to return.
         /// </summary>
         public void GuardarRegistro(long enrollid, DateTime hora)
         {
@@ -75,22 +80,28 @@ namespace LeitorStub
 
         public Task EnviarPorta(int evento) => EnviarLog(0, evento, 0);
 
+        /// <summary>
+        /// Sends the record and keeps it among those getalllog returns.
+        /// </summary>
         private Task EnviarLog(long cartao, int evento, int segundosAtras)
         {
+            var registro = new JsonObject
+            {
+                ["enrollid"] = cartao,
+                ["time"] = Relogio.AddSeconds(-segundosAtras).ToString("yyyy-MM-dd HH:mm:ss"),
+                ["mode"] = cartao == 0 ? 0 : 4,
+                ["inout"] = 0,
+                ["event"] = evento,
+            };
+            lock (registros)
+                registros.Add(registro);
             return Enviar(new JsonObject
             {
                 ["cmd"] = "sendlog",
                 ["sn"] = Serial,
                 ["count"] = 1,
                 ["logindex"] = ++logIndex,
-                ["record"] = new JsonArray(new JsonObject
-                {
-                    ["enrollid"] = cartao,
-                    ["time"] = Relogio.AddSeconds(-segundosAtras).ToString("yyyy-MM-dd HH:mm:ss"),
-                    ["mode"] = cartao == 0 ? 0 : 4,
-                    ["inout"] = 0,
-                    ["event"] = evento,
-                }),
+                ["record"] = new JsonArray(registro.DeepClone()),
             });
         }
 
@@ -131,8 +142,8 @@ namespace LeitorStub
                     mensagem.SetLength(0);
                     Console.WriteLine($"<- {(texto.Length > 300 ? texto[..300] + "..." : texto)}");
                     var json = JsonNode.Parse(texto)!.AsObject();
-                    lock (recebidos) recebidos.Add(json);
                     var resposta = json["cmd"] != null ? (Resposta?.Invoke(json) ?? Responder(json)) : null;
+                    lock (recebidos) recebidos.Add(json);
                     if (resposta != null)
                         await Enviar(resposta);
                 }
