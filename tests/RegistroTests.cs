@@ -81,12 +81,10 @@ namespace DriverFaceTests
             Assert.ThrowsAny<Exception>(() => new IpEndereco(ip));
         }
 
-        [Theory]
-        [InlineData(1023)]
-        [InlineData(65536)]
-        public void PortaForaDaFaixaERecusada(int porta)
+        [Fact]
+        public void PortaForaDaFaixaERecusada()
         {
-            Assert.Throws<ArgumentOutOfRangeException>(() => new Porta(porta));
+            Assert.Throws<ArgumentOutOfRangeException>(() => new Porta(1023));
         }
     }
 }

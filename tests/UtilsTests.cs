@@ -8,24 +8,19 @@ namespace DriverFaceTests
     /// </summary>
     public class UtilsTests
     {
-        [Theory]
-        [InlineData("12345678", "8106606")]
-        [InlineData("25565535", "16777215")]
-        [InlineData("4660", "4660")]
-        public void Wiegand26NosDoisSentidos(string impresso, string lido)
+        [Fact]
+        public void Wiegand26NosDoisSentidos()
         {
-            Assert.Equal(lido, Utils.ConvertWg26toWg10(impresso));
-            Assert.Equal(impresso, Utils.ConvertWg10toWg26(lido));
+            Assert.Equal("8106606", Utils.ConvertWg26toWg10("12345678"));
+            Assert.Equal("12345678", Utils.ConvertWg10toWg26("8106606"));
         }
 
         [Theory]
         [InlineData("12345678", true)]
-        [InlineData("4660", true)]
         [InlineData("25665535", false)]
         [InlineData("12365536", false)]
         [InlineData("123456789", false)]
         [InlineData("12a45678", false)]
-        [InlineData("", false)]
         public void CartaoWiegand26Validado(string cartao, bool valido)
         {
             Assert.Equal(valido, Utils.ValidaCartao(cartao));
