@@ -76,7 +76,7 @@ namespace DriverFaceTests
                 ["Projeto"] = 1, ["CaminhoInstalacao"] = pasta, ["LogCaminho"] = pasta, ["TempoComunicacaoInicial"] = 120000,
                 ["PortaLeitor"] = Ambiente.PortaLeitor + 4, ["UrlDBSenior"] = $"http://127.0.0.1:{Ambiente.PortaPlataforma + 4}/",
                 ["UrlWebSocket"] = $"ws://127.0.0.1:{Ambiente.PortaPlataforma + 4}/websocket/pendency",
-            }, out var processo, "Pendência");
+            }, out var processo, null);
             try
             {
                 Driver.Esperar(() => plataforma.WebSocketConectado);
@@ -99,9 +99,9 @@ namespace DriverFaceTests
 
         /// <summary>
         /// The service as its own process, with its settings in a registry file of its own; returns
-        /// what it printed up to the awaited text.
+        /// what it printed up to the awaited text, when one is given.
         /// </summary>
-        private static string Servico(string pasta, Dictionary<string, object> valores, out Process processo, string aguardado)
+        private static string Servico(string pasta, Dictionary<string, object> valores, out Process processo, string? aguardado)
         {
             var registro = Path.Combine(pasta, "registry.json");
             File.WriteAllText(registro, JsonSerializer.Serialize(new Dictionary<string, object> { [Ambiente.Chave] = valores }));
@@ -117,11 +117,11 @@ namespace DriverFaceTests
             processo.OutputDataReceived += (s, e) =>
             {
                 lock (saida) saida.AppendLine(e.Data);
-                if (e.Data?.Contains(aguardado) == true)
+                if (aguardado != null && e.Data?.Contains(aguardado) == true)
                     lido.TrySetResult();
             };
             processo.BeginOutputReadLine();
-            if (aguardado != "Pendência")
+            if (aguardado != null)
                 lido.Task.Wait(TimeSpan.FromSeconds(30));
             lock (saida) return saida.ToString();
         }
