@@ -24,9 +24,7 @@ namespace Microsoft.Win32
         {
             var chaves = Arquivo.Ler();
             var caminho = Arquivo.Normalizar(keyName);
-            if (!Arquivo.Existe(chaves, caminho))
-                return null;
-            return new RegistryKey(caminho).GetValue(valueName, defaultValue);
+            return Arquivo.Existe(chaves, caminho) ? Arquivo.Valor(chaves, caminho, valueName, defaultValue) : null;
         }
 
         public static void SetValue(string keyName, string? valueName, object value, RegistryValueKind valueKind)
@@ -66,12 +64,7 @@ namespace Microsoft.Win32
 
         public object? GetValue(string? name) => GetValue(name, null);
 
-        public object? GetValue(string? name, object? defaultValue)
-        {
-            if (!Arquivo.Ler().TryGetValue(caminho, out var valores) || !valores.TryGetValue(name ?? "", out var valor))
-                return defaultValue;
-            return valor.ValueKind == JsonValueKind.Number ? valor.GetInt32() : valor.ToString();
-        }
+        public object? GetValue(string? name, object? defaultValue) => Arquivo.Valor(Arquivo.Ler(), caminho, name, defaultValue);
 
         public void SetValue(string? name, object value, RegistryValueKind valueKind)
         {
@@ -107,6 +100,16 @@ namespace Microsoft.Win32
         {
             return !caminho.Contains('\\') || chaves.Keys.Any(k => k.Equals(caminho, StringComparison.OrdinalIgnoreCase)
                 || k.StartsWith(caminho + "\\", StringComparison.OrdinalIgnoreCase));
+        }
+
+        /// <summary>
+        /// A DWord comes back as an int, a String as a string; the default when the value is missing.
+        /// </summary>
+        internal static object? Valor(Dictionary<string, Dictionary<string, JsonElement>> chaves, string caminho, string? nome, object? padrao)
+        {
+            if (!chaves.TryGetValue(caminho, out var valores) || !valores.TryGetValue(nome ?? "", out var valor))
+                return padrao;
+            return valor.ValueKind == JsonValueKind.Number ? valor.GetInt32() : valor.ToString();
         }
 
         internal static Dictionary<string, Dictionary<string, JsonElement>> Ler()

@@ -90,10 +90,9 @@ namespace PlataformaStub
             int id;
             lock (pendencias)
             {
-                var chave = item.Select(p => p.Key).FirstOrDefault(k => k.Equals("pendencyId", StringComparison.OrdinalIgnoreCase));
-                if (chave == null)
+                if (ChaveId(item) == null)
                     item["pendencyId"] = proximaPendencia++;
-                id = (int)item[chave ?? "pendencyId"]!;
+                id = Id(item);
                 pendencias.Add((dispositivo, lista, item));
             }
             Notificar(new JsonObject { ["DriverId"] = (long)dados["driver"]!["id"]!, ["DeviceId"] = dispositivo, ["PendencyType"] = lista }.ToJsonString());
@@ -233,7 +232,12 @@ namespace PlataformaStub
             return Results.Ok();
         }
 
-        private static int Id(JsonObject item) => (int)item.First(p => p.Key.Equals("pendencyId", StringComparison.OrdinalIgnoreCase)).Value!;
+        /// <summary>
+        /// The item's pendencyId member, whatever its casing (the driver reads either).
+        /// </summary>
+        private static string? ChaveId(JsonObject item) => item.Select(p => p.Key).FirstOrDefault(k => k.Equals("pendencyId", StringComparison.OrdinalIgnoreCase));
+
+        private static int Id(JsonObject item) => (int)item[ChaveId(item)!]!;
 
         private JsonObject Pendencias(long? dispositivo)
         {
