@@ -18,13 +18,13 @@ namespace RegistroDriverFace
         {
             var registro = new RegistroConf();
 
-            RegistryKey? baseKey = Registry.LocalMachine.OpenSubKey(chaveSoftware);
+            using RegistryKey? baseKey = Registry.LocalMachine.OpenSubKey(chaveSoftware);
             if (baseKey != null && nomeChave == "Brimeno")
             {
-                RegistryKey? brimenoKey = baseKey.OpenSubKey("Brimeno");
+                using RegistryKey? brimenoKey = baseKey.OpenSubKey("Brimeno");
                 if (brimenoKey != null)
                 {
-                    RegistryKey? driverFacialKey = brimenoKey.OpenSubKey("DriverFacialSeniorX");
+                    using RegistryKey? driverFacialKey = brimenoKey.OpenSubKey("DriverFacialSeniorX");
                     if (driverFacialKey != null)
                     {
                         object? projetoValue = driverFacialKey.GetValue("Projeto");
@@ -73,7 +73,7 @@ namespace RegistroDriverFace
                 using RegistryKey baseKey = Registry.LocalMachine.OpenSubKey(chaveSoftware, true)
                     ?? throw new InvalidOperationException("Não foi possível abrir a chave base do registro.");
 
-                RegistryKey key = CriarEstruturaRegistro(baseKey, registro);
+                using RegistryKey key = CriarEstruturaRegistro(baseKey, registro);
 
                 EscreverValoresComuns(key, registro);
 
@@ -90,7 +90,7 @@ namespace RegistroDriverFace
         /// </summary>
         private RegistryKey CriarEstruturaRegistro(RegistryKey baseKey, RegistroConf registro)
         {
-            RegistryKey brimenotKey = EnsureSubKey(baseKey, "Brimeno");
+            using RegistryKey brimenotKey = EnsureSubKey(baseKey, "Brimeno");
             RegistryKey key = EnsureSubKey(brimenotKey, "DriverFacialSeniorX");
 
             key.SetValue("Projeto", registro.Projeto, RegistryValueKind.DWord);
