@@ -15,7 +15,8 @@ namespace PlataformaStub
     public sealed class Plataforma
     {
         /// <summary>
-        /// Every list the driver's ReceivedPendencys reads; each is sent, empty or not.
+        /// Every list the driver's ReceivedPendencys reads; only those that hold a pendency are
+        /// sent, the others are left out of the payload.
         /// </summary>
         public static readonly string[] Listas =
         {
@@ -245,8 +246,11 @@ namespace PlataformaStub
             lock (pendencias)
             {
                 foreach (var lista in Listas)
-                    resposta[lista] = new JsonArray(pendencias.Where(p => p.Lista == lista && (dispositivo == null || p.Dispositivo == dispositivo))
-                        .Select(p => (JsonNode)p.Item.DeepClone()).ToArray());
+                {
+                    var itens = pendencias.Where(p => p.Lista == lista && (dispositivo == null || p.Dispositivo == dispositivo)).ToList();
+                    if (itens.Count > 0)
+                        resposta[lista] = new JsonArray(itens.Select(p => (JsonNode)p.Item.DeepClone()).ToArray());
+                }
             }
             return resposta;
         }

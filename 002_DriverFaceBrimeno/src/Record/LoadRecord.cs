@@ -31,7 +31,7 @@ namespace DriverFaceBrimeno.Record
                     // An empty or non-numeric Projeto throws FormatException, which also ends in
                     // null.
                     _record.Projeto = int.Parse(versao);
-                    _record.LogCaminho = Microsoft.Win32.Registry.GetValue(key, "LogCaminho", "").ToString();
+                    _record.LogCaminho = Microsoft.Win32.Registry.GetValue(key, "LogCaminho", _record.LogCaminho).ToString();
                     _record.CaminhoInstalacao = Microsoft.Win32.Registry.GetValue(key, "CaminhoInstalacao", "").ToString();
 
                     // Projeto 1 reads the Senior platform settings. Any other value reads the

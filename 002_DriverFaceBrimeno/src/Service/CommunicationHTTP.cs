@@ -27,14 +27,17 @@ public class CommunicationHTTP
     public CommunicationHTTP(WindowsRecord record)
     {
         regs = record;
-        // Only the first record's UrlDBSenior is used; later instances keep the existing address.
+        // Only the first record's UrlDBSenior is used; later instances keep the existing address
+        // and timeout, which cannot change once the client has sent a request.
         // Relative endpoints such as "device" resolve against it, so a base path without a
         // trailing slash loses its last segment.
         if (httpClient.BaseAddress == null)
+        {
             httpClient.BaseAddress = new Uri(regs.UrlDBSenior);
-        // Any request slower than 10 seconds throws, which reaches the catch blocks and ends the
-        // process.
-        httpClient.Timeout = TimeSpan.FromSeconds(10);
+            // Any request slower than 10 seconds throws, which reaches the catch blocks and ends
+            // the process.
+            httpClient.Timeout = TimeSpan.FromSeconds(10);
+        }
     }
 
     /// <summary>
@@ -479,12 +482,12 @@ public class CommunicationHTTP
     {
         try
         {
-            // The 'Z' in the format is a literal character. The time comes from DateTime.Now, the
-            // local clock, and timezoneOffset is sent as 0.
+            // The 'Z' in the format is a literal character. The time is taken in UTC, as it says,
+            // and timezoneOffset is sent as 0.
             Notification notification = new()
             {
                 deviceId = deviceId,
-                date = DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss.fffZ"),
+                date = DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ss.fffZ"),
                 timezoneOffset = 0,
                 status = status == true ? "ONLINE" : "OFFLINE",
                 eventType = status == true ? "DEVICE_ONLINE" : "DEVICE_OFFLINE"

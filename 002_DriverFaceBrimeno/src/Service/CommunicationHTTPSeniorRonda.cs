@@ -55,9 +55,8 @@ namespace DriverFaceBrimeno.Service
                     {
                         string json = await response.Content.ReadAsStringAsync();
                         new Utils().LogSenior("[RESPOSTA] [" + url + "]: " + json.Replace("\n", "").Replace(" ", ""));
-                        // A JSON body without listaPessoas leaves persons null, and the Count on
-                        // the next line then throws into the catch below.
-                        persons = JsonConvert.DeserializeObject<People>(json).listaPessoas;
+                        // A JSON body without listaPessoas gives an empty list.
+                        persons = JsonConvert.DeserializeObject<People>(json)?.listaPessoas ?? new List<PersonRonda>();
                         new Utils().LogInfo($"[{persons.Count}] usuários cadastrados na base da Senior");
                         return persons;
                     }
@@ -108,10 +107,9 @@ namespace DriverFaceBrimeno.Service
                             return null;
                         }
 
-                        // Logs only a 100-character slice. Photos whose Base64 text is shorter
-                        // than 4000 characters throw here and return null despite a successful
-                        // download.
-                        new Utils().LogSenior("[RESPOSTA] [" + url + "]: ..." + img.Substring(3900, 100) + "...");
+                        // Logs only a slice of up to 100 characters from position 3900, empty for
+                        // a shorter photo.
+                        new Utils().LogSenior("[RESPOSTA] [" + url + "]: ..." + img[Math.Min(3900, img.Length)..Math.Min(4000, img.Length)] + "...");
                         
 
                     }

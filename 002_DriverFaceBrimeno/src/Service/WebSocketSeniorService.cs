@@ -74,6 +74,7 @@ namespace DriverFaceBrimeno.Service
                 }
                 else
                 {
+                    clientWebSocket.Dispose();
                     new Utils().LogInfo("[WEBS+OCKET] WebSocket fechado");
                 }
             }
@@ -91,11 +92,17 @@ namespace DriverFaceBrimeno.Service
                 {
                     await Task.Run(async () =>
                     {
-                        // Only the first 1024 bytes of a frame are read, and EndOfMessage is not
-                        // checked, so a longer pendency arrives as a truncated or split JSON.
+                        // A message longer than the buffer arrives in several reads, joined up to
+                        // EndOfMessage.
                         var buffer = new byte[1024];
-                        var result = await clientWebSocket.ReceiveAsync(new ArraySegment<byte>(buffer), CancellationToken.None);
-                        var message = Encoding.UTF8.GetString(buffer, 0, result.Count);
+                        using var recebido = new MemoryStream();
+                        WebSocketReceiveResult result;
+                        do
+                        {
+                            result = await clientWebSocket.ReceiveAsync(new ArraySegment<byte>(buffer), CancellationToken.None);
+                            recebido.Write(buffer, 0, result.Count);
+                        } while (!result.EndOfMessage);
+                        var message = Encoding.UTF8.GetString(recebido.ToArray());
                         new Utils().LogSenior("[PENDÊNCIA RECEBIDA] " + message);
                         NotifyPendency(JsonConvert.DeserializeObject<Pendency>(message));
                     });
@@ -109,6 +116,8 @@ namespace DriverFaceBrimeno.Service
                     new Utils().LogError(ex, "Erro ao receber nova pendência. [WebSocketSeniorService/AwaitPendency]");
                     new Utils().LogError("[WEBSOCKET] Reiniciando WebSocket...");
                     this.Stop();
+                    // Stop marks the service finished; this restart is not a final stop.
+                    this.finalizado = false;
                     Thread.Sleep(3000);
                     this.reconexao = true;
                     this.Start(this.urlWebSocket, this.driverKey);

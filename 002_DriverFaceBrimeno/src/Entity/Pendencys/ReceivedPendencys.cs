@@ -7,51 +7,51 @@ namespace DriverFaceBrimeno.Entity.Pendencys
     /// </summary>
     public class ReceivedPendencys
     {
-        public List<DeviceStatus> DeviceStatus { get; set; }
-        public List<DevicePendency> Device { get; set; }
-        public List<IncludePhoto> IncludePhoto { get; set; }
-        public List<ExcludePhoto> ExcludePhoto { get; set; }
-        public List<DeviceDateTime> DeviceDateTime { get; set; }
-        public List<ExcludeCard> ExcludeCard { get; set; }
-        public List<IncludeCard> IncludeCard { get; set; }
-        public List<LoadCredentialFacialList> LoadCredentialFacialList { get; set; }
-        public List<GenericPendency> ResetDevice { get; set; }
-        public List<BlockDevicePendency> BlockDevice { get; set; }
-        public List<UnblockDevice> UnblockDevice { get; set; }
-        public List<GenericPendency> SetDeviceEmergency { get; set; }
-        public List<GenericPendency> UnsetDeviceEmergency { get; set; }
-        public List<GenericPendency> ApolloIncludeCard { get; set; }
-        public List<GenericPendency> ApolloExcludeCard { get; set; }
-        public List<GenericPendency> IncludeBiometry { get; set; }
-        public List<GenericPendency> ExcludeBiometry { get; set; }
-        public List<GenericPendency> LoadHolidayList { get; set; }
-        public List<GenericPendency> RemoveHolidayList { get; set; }
-        public List<GenericPendency> ActivateDeviceOutput { get; set; }
-        public List<GenericPendency> DeactivateDeviceOutput { get; set; }
-        public List<DatamartUpdated> DatamartUpdated { get; set; }
-        public List<GenericPendency> PersonLocationUpdated { get; set; }
+        public List<DeviceStatus> DeviceStatus { get; set; } = new();
+        public List<DevicePendency> Device { get; set; } = new();
+        public List<IncludePhoto> IncludePhoto { get; set; } = new();
+        public List<ExcludePhoto> ExcludePhoto { get; set; } = new();
+        public List<DeviceDateTime> DeviceDateTime { get; set; } = new();
+        public List<ExcludeCard> ExcludeCard { get; set; } = new();
+        public List<IncludeCard> IncludeCard { get; set; } = new();
+        public List<LoadCredentialFacialList> LoadCredentialFacialList { get; set; } = new();
+        public List<GenericPendency> ResetDevice { get; set; } = new();
+        public List<BlockDevicePendency> BlockDevice { get; set; } = new();
+        public List<UnblockDevice> UnblockDevice { get; set; } = new();
+        public List<GenericPendency> SetDeviceEmergency { get; set; } = new();
+        public List<GenericPendency> UnsetDeviceEmergency { get; set; } = new();
+        public List<GenericPendency> ApolloIncludeCard { get; set; } = new();
+        public List<GenericPendency> ApolloExcludeCard { get; set; } = new();
+        public List<GenericPendency> IncludeBiometry { get; set; } = new();
+        public List<GenericPendency> ExcludeBiometry { get; set; } = new();
+        public List<GenericPendency> LoadHolidayList { get; set; } = new();
+        public List<GenericPendency> RemoveHolidayList { get; set; } = new();
+        public List<GenericPendency> ActivateDeviceOutput { get; set; } = new();
+        public List<GenericPendency> DeactivateDeviceOutput { get; set; } = new();
+        public List<DatamartUpdated> DatamartUpdated { get; set; } = new();
+        public List<GenericPendency> PersonLocationUpdated { get; set; } = new();
         /// <summary>
         /// Unlike the other lists, this property name is lowercase, so its JSON key must match that
         /// casing unless the serializer ignores case.
         /// </summary>
-        public List<CollectEvent> collectEvent { get; set; }
-        public List<GenericPendency> InputStatus { get; set; }
-        public List<GenericPendency> ManufacturerUpdated { get; set; }
-        public List<GenericPendency> UpdatePersonREP { get; set; }
-        public List<ListaLiberacaoCrachas> LoadAllowCardList { get; set; }
-        public List<GenericPendency> RemoveAllowCardList { get; set; }
-        public List<GenericPendency> LoadBiometryList { get; set; }
-        public List<GenericPendency> RemoveBiometryList { get; set; }
-        public List<GenericPendency> UpdateFirmware { get; set; }
+        public List<CollectEvent> collectEvent { get; set; } = new();
+        public List<GenericPendency> InputStatus { get; set; } = new();
+        public List<GenericPendency> ManufacturerUpdated { get; set; } = new();
+        public List<GenericPendency> UpdatePersonREP { get; set; } = new();
+        public List<ListaLiberacaoCrachas> LoadAllowCardList { get; set; } = new();
+        public List<GenericPendency> RemoveAllowCardList { get; set; } = new();
+        public List<GenericPendency> LoadBiometryList { get; set; } = new();
+        public List<GenericPendency> RemoveBiometryList { get; set; } = new();
+        public List<GenericPendency> UpdateFirmware { get; set; } = new();
 
         /// <summary>
         /// Returns true when at least one list holds a command.
         /// </summary>
         public bool GetExistPendencys()
         {
-            // Every list must be non-null, as a list missing from the payload stays null and makes
-            // this throw a NullReferenceException. Adding a list property without adding it to
-            // this sum makes its commands go unseen when it is the only one with entries.
+            // A list missing from the payload keeps its empty initial value. Adding a list property
+            // without adding it to this sum makes its commands go unseen when it is the only one
+            // with entries.
             return (this.DeviceStatus.Count +
                this.Device.Count +
                this.IncludePhoto.Count +        // --> Incluir Foto

@@ -34,8 +34,8 @@ namespace DriverFaceBrimeno.Entity.Pendencys
                 _personName = value;
             }
         }
-        public int pis { get; set; }
-        public int cpf { get; set; }
+        public long pis { get; set; }
+        public long cpf { get; set; }
         public string biometricStatus { get; set; }
         public string verifyBiometrics { get; set; }
         public List<UpdateBiometry> biometry { get; set; }

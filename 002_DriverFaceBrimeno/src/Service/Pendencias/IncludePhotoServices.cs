@@ -34,9 +34,7 @@ namespace DriverFaceBrimeno.Service.Pendencias
             {
                 var persons = BuildPersons(pendencys, dispositivo, ref itens);
 
-                // Passes the received count, not the accepted count, so the last-item flag below
-                // is raised only when nothing was rejected.
-                RegisterPersons(persons, dispositivo, pendencys.IncludePhoto.Count);
+                RegisterPersons(persons, dispositivo);
             }
             catch (Exception ex)
             {
@@ -45,13 +43,12 @@ namespace DriverFaceBrimeno.Service.Pendencias
             return itens;
         }
 
-        private void RegisterPersons(List<Person> persons, long dispositivo, int total)
+        private void RegisterPersons(List<Person> persons, long dispositivo)
         {
             foreach (var person in persons)
             {
-                // The flag is the same for every person. It is true for all of them when no entry
-                // was refused, and false for all otherwise.
-                this.createEvent.RegisterUsers(dispositivo, person, person.pendenciaID, total == persons.Count);
+                // The last-item flag is raised for the last accepted person only.
+                this.createEvent.RegisterUsers(dispositivo, person, person.pendenciaID, person == persons[^1]);
             }
         }
 
