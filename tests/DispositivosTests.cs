@@ -67,6 +67,12 @@ namespace DriverFaceTests
             Driver.Esperar(() => Recebidos("setdevlock", desde) == 1 && Recebidos("setdevinfo", desde) == 1
                 && leitor.Recebidos.Skip(desde).Any(m => (string?)m["cmd"] == "setuserinfo" && (long)m["enrollid"]! == 999));
 
+            // CREATED for a reader already stored: finalized, and the connected reader configured again.
+            desde = leitor.Recebidos.Count;
+            Assert.True(Driver.Finalizada(Driver.Pendencia("Device", new JsonObject { ["ManagerDeviceId"] = 1, ["Operation"] = "CREATED" })));
+            Driver.Esperar(() => Recebidos("setdevlock", desde) == 1 && Recebidos("setdevinfo", desde) == 1
+                && leitor.Recebidos.Skip(desde).Any(m => (string?)m["cmd"] == "setuserinfo" && (long)m["enrollid"]! == 999));
+
             Assert.True(Driver.Finalizada(Driver.Pendencia("Device", new JsonObject { ["ManagerDeviceId"] = 1, ["Operation"] = "DEVICE_REMOVED" })));
             Assert.DoesNotContain(banco.Leitores(), l => l.Id == 1);
             Assert.True(Driver.Finalizada(Driver.Pendencia("Device", new JsonObject { ["ManagerDeviceId"] = 1, ["Operation"] = "CREATED" })));

@@ -1,7 +1,10 @@
 using System.Diagnostics;
+using System.Globalization;
 using System.Net.Sockets;
 using System.Text.Json;
+using System.Text.Json.Nodes;
 using DriverFaceService.DA;
+using DriverFaceService.Servico.Online;
 using PlataformaStub;
 
 namespace DriverFaceTests
@@ -18,7 +21,7 @@ namespace DriverFaceTests
         }
 
         [Fact]
-        public void IniciaGuardaOsLeitoresAbreAPortaEConectaAPlataforma()
+        public async Task IniciaGuardaOsLeitoresAbreAPortaEConectaAPlataforma()
         {
             var leitor = new DriverFaceBrimenoSqlite().Leitores().Single(l => l.Id == 1);
             Assert.Equal("127.0.0.1", leitor.Ip);
@@ -26,6 +29,8 @@ namespace DriverFaceTests
             Assert.True(Driver.Plataforma.WebSocketConectado);
             using var porta = new TcpClient();
             porta.Connect("127.0.0.1", Ambiente.PortaLeitor);
+            // A port already in use is reported as not opened, so the start tries again.
+            Assert.False(await new ComunicacaoLeitor().AbrirPortaComunicacao(Ambiente.PortaLeitor));
         }
 
         [Fact]
@@ -41,8 +46,64 @@ namespace DriverFaceTests
             Assert.Equal((1, 1234), ((int)leitor.Usuarios[999]["admin"]!, (int)leitor.Usuarios[999]["pwd"]!));
             Assert.Equal("FACE0001", Driver.Leitor.NumeroSerial);
 
+            // A user enrolled at the reader with a kind the driver does not keep is acknowledged.
+            await leitor.Enviar(new JsonObject { ["cmd"] = "senduser", ["enrollid"] = 555, ["name"] = "Digital", ["backupnum"] = 1, ["admin"] = 0, ["record"] = "AAAA" });
+            Driver.Esperar(() => leitor.Recebidos.Any(m => (string?)m["ret"] == "senduser"));
+            Assert.True(Driver.Leitor.Status);
+
             await Driver.Desconectar(leitor);
             Assert.False(Driver.Leitor.Status);
+        }
+
+        [Fact]
+        public async Task LeitorDeDispositivoSemPropriedadesNaoDerrubaODriver()
+        {
+            // Without extensibleConfiguration the admin user cannot be looked up when the reader
+            // dials in; that is logged and the driver goes on.
+            var dispositivo = Driver.Plataforma.Dados["devices"]![0]!.AsObject();
+            var propriedades = dispositivo["extensibleConfiguration"]!;
+            dispositivo.Remove("extensibleConfiguration");
+            try
+            {
+                Assert.True(Driver.Finalizada(Driver.Pendencia("Device", new JsonObject { ["ManagerDeviceId"] = 1, ["Operation"] = "UPDATED" })));
+                var leitor = await Driver.ConectarLeitor();
+                await Task.Delay(500);
+                await Driver.Desconectar(leitor);
+            }
+            finally
+            {
+                dispositivo["extensibleConfiguration"] = propriedades;
+                Assert.True(Driver.Finalizada(Driver.Pendencia("Device", new JsonObject { ["ManagerDeviceId"] = 1, ["Operation"] = "UPDATED" })));
+            }
+        }
+
+        [Fact]
+        public async Task HorariosEmUtcNumFusoDeMeiaHora()
+        {
+            // The device takes its area's GMT (-120); the host runs at UTC+5:30.
+            Assert.True(Driver.Finalizada(Driver.Pendencia("Device", new JsonObject { ["ManagerDeviceId"] = 1, ["Operation"] = "UPDATED" })));
+            var fuso = Environment.GetEnvironmentVariable("TZ");
+            Environment.SetEnvironmentVariable("TZ", "Asia/Kolkata");
+            TimeZoneInfo.ClearCachedData();
+            try
+            {
+                int desde = Driver.Plataforma.Recebidos.Count;
+                var leitor = await Driver.ConectarLeitor();
+                Assert.InRange((leitor.Relogio - DateTime.UtcNow).TotalMinutes, -121, -119);
+                var online = JsonNode.Parse(Driver.Postados("notify/device/event", desde).First(c => c.Contains("DEVICE_ONLINE")))![0]!;
+                Assert.InRange((DateTime.Parse((string)online["date"]!, CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal) - DateTime.UtcNow).TotalMinutes, -1, 1);
+
+                Assert.True(Driver.Finalizada(Driver.Pendencia("DeviceDateTime", new JsonObject { ["ManagerDeviceId"] = 1 })));
+                Driver.Esperar(() => leitor.Recebidos.Count(m => (string?)m["cmd"] == "settime") == 2);
+                Assert.InRange((leitor.Relogio - DateTime.UtcNow).TotalMinutes, -121, -119);
+                Driver.Esperar(() => !Driver.Leitor.lstComandosCadastro.Any());
+                await Driver.Desconectar(leitor);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("TZ", fuso);
+                TimeZoneInfo.ClearCachedData();
+            }
         }
 
         [Fact]
@@ -67,10 +128,15 @@ namespace DriverFaceTests
             {
                 banco.Open();
                 using var comando = banco.CreateCommand();
-                comando.CommandText = "INSERT INTO LeitorFacial(IdLeitorFacial, Ip) VALUES (1, '127.0.0.1')";
+                comando.CommandText = "INSERT INTO LeitorFacial(IdLeitorFacial, Ip) VALUES (1, '127.0.0.1'), (2, '127.0.0.2')";
                 comando.ExecuteNonQuery();
             }
             var plataforma = Plataforma.Iniciar(Ambiente.PortaPlataforma + 4, Path.Combine(AppContext.BaseDirectory, "data.json"));
+            // Device 2 is a reader that never dials in.
+            var segundo = plataforma.Dados["devices"]![0]!.DeepClone().AsObject();
+            segundo["Id"] = 2;
+            segundo["NetworkIdentification"] = "127.0.0.2";
+            plataforma.Dados["devices"]!.AsArray().Add(segundo);
             Servico(pasta, new Dictionary<string, object>
             {
                 ["Projeto"] = 1, ["CaminhoInstalacao"] = pasta, ["LogCaminho"] = pasta, ["TempoComunicacaoInicial"] = 120000,
@@ -89,6 +155,13 @@ namespace DriverFaceTests
 
                 Driver.Esperar(() => plataforma.Recebidos.Count(r => r.Corpo.Contains("DEVICE_ONLINE")) == 2 && plataforma.Recebidos.Any(r => r.Caminho == "pendency/success"), 40);
                 Assert.Contains(plataforma.Recebidos, r => r.Caminho == "device/status" && r.Corpo.Contains("FACE0002"));
+
+                // Notices reach the driver again, one longer than its receive buffer too, without
+                // another reconnection; the reader that never dialled in is reported offline.
+                plataforma.AdicionarPendencia(1, new string('x', 2000), new JsonObject());
+                plataforma.AdicionarPendencia(2, "DeviceStatus", new JsonObject { ["managerDeviceId"] = 2 });
+                Driver.Esperar(() => plataforma.Recebidos.Any(r => r.Caminho == "device/status" && r.Corpo.Contains("\"managerDeviceId\":2,\"status\":[{\"key\":\"Status\",\"value\":\"[OFFLINE]\"}]")));
+                Assert.Equal(2, plataforma.Recebidos.Count(r => r.Corpo.Contains("DEVICE_ONLINE")));
                 await leitor.Fechar();
             }
             finally

@@ -124,6 +124,8 @@ namespace DriverFaceTests
         [Fact]
         public void ListaDeFotosLimpaOLeitorVazioEEnviaPeloCartaoDaLeitora()
         {
+            // A card stored for another reader leaves this one's base empty.
+            new DriverFaceBrimenoSqlite().InserirCartao(2, 201, 4661, "Outro Leitor");
             int desde = leitor.Recebidos.Count;
             Assert.True(Driver.Finalizada(Driver.Pendencia("LoadCredentialFacialList", new JsonObject { ["ManagerDeviceId"] = 1 })));
 

@@ -110,7 +110,10 @@ namespace LeitorStub
             await socket.CloseAsync(WebSocketCloseStatus.NormalClosure, "", CancellationToken.None);
         }
 
-        private async Task Enviar(JsonObject mensagem)
+        /// <summary>
+        /// Sends a message as the reader would, such as a user enrolled at the reader.
+        /// </summary>
+        public async Task Enviar(JsonObject mensagem)
         {
             var texto = mensagem.ToJsonString();
             await envio.WaitAsync();

@@ -23,12 +23,14 @@ namespace DriverFaceService.DA
         /// <summary>
         /// The connection closes when the reader is disposed.
         /// </summary>
-        protected DbDataReader ExecuteReader(string sql)
+        protected DbDataReader ExecuteReader(string sql, List<DbParameter> parameters = null)
         {
             DbConnection conexao = ConexaoDao.GetInstance().AbrirConexao();
             try
             {
                 DbCommand comando = ConexaoDao.GetInstance().Provider.Comando(sql, conexao);
+                if (parameters != null)
+                    comando.Parameters.AddRange(parameters.ToArray());
                 return comando.ExecuteReader(CommandBehavior.CloseConnection);
             }
             catch

@@ -652,13 +652,13 @@ namespace DriverFaceService.DA
 
             var sql = $@"SELECT idLeitorFacial, PersonId, cartao, Nome 
                                 FROM CartaoLeitorFacial C
-                            WHERE not PersonId IN (
+                            WHERE C.IdLeitorFacial = @IdLeitorFacial AND not PersonId IN (
                                 SELECT IdUsuario
                                     FROM PessoaLeitorFacial
                                 WHERE IdLeitorFacial = {id}
                                         )
                                 AND LENGTH(Cartao) < 8 limit {limit};";
-            using (var dr = ExecuteReader(sql))
+            using (var dr = ExecuteReader(sql, new List<DbParameter> { new System.Data.SQLite.SQLiteParameter("@IdLeitorFacial", id) }))
                 if (dr != null)
                     while (dr != null && dr.Read())
                     {

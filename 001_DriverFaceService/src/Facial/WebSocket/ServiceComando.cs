@@ -66,7 +66,8 @@ namespace DriverFaceService.Facial.WebSocket
 
         private void ProcessarSendUser(JObject json)
         {
-            TiposSendLogBackupnum[json["backupnum"].ToString()].Invoke(json);
+            if (TiposSendLogBackupnum.TryGetValue(json["backupnum"].ToString(), out var processar))
+                processar.Invoke(json);
             mensagem.ResponderComandoOK("senduser");
 
         }

@@ -281,9 +281,10 @@ namespace DriverFaceService.Servico.Online
 
                 return true;
             }
-            catch
+            catch (Exception ex)
             {
-                return true;
+                Utils.Erro(ex, "");
+                return false;
             }
         }
         private void SvRet_OnNotificarColeta(object sender, NotificarColetaRegistrosAcessos e)
@@ -338,9 +339,9 @@ namespace DriverFaceService.Servico.Online
                     OnlineControllerFace.GetInstance().manager.NotifyStatusDevice(leitor.Id, true, true, true);
                 }
             }
-            catch
+            catch (Exception ex)
             {
-
+                Utils.Erro(ex, "");
             }
         }
         private void Leitor_VerificarAcesso(object sender, NotificarRegistroAcesso e)
@@ -386,7 +387,8 @@ namespace DriverFaceService.Servico.Online
                     }
                     else
                     {
-                        foreach (var item in e.AcessoLeitor.record)
+                        // One acknowledgement for the message's logindex, however many records it holds.
+                        if (e.AcessoLeitor.record.Any())
                         {
                             ResponderSendLogGenerico(leitor, e.AcessoLeitor.logindex);
                         }
@@ -724,7 +726,7 @@ namespace DriverFaceService.Servico.Online
                     var lista = leitor.lstComandosCadastro.FindAll(a => a is EnviarUsuario);
                     if (lista.Count > 0)
                     {
-                        lista.Clear();
+                        leitor.lstComandosCadastro.RemoveAll(a => a is EnviarUsuario);
                     }
                 }
             }
@@ -774,37 +776,44 @@ namespace DriverFaceService.Servico.Online
 
         private async void OnLeitorConectado(object sender, NotificarLeitorConectado e)
         {
-            string enderecoIP = e.Conexao.Context.UserEndPoint.Address.ToString();
-            LeitorFacial leitor = OnlineControllerFace.GetInstance().Leitores.Find(a => a.Ip.Equals(enderecoIP, StringComparison.CurrentCultureIgnoreCase));
-
-            if (leitor != null)
+            try
             {
-                leitor.Cliente = e.Conexao;
-                leitor.QtdUsuarios = e.Dados.devinfo.useduser;
-                leitor.QtdFaces = e.Dados.devinfo.usedface;
-                leitor.MaximoFaces = e.Dados.devinfo.facesize;
-                leitor.MaximoUsuarios = e.Dados.devinfo.usersize;
-                leitor.Firmware = e.Dados.devinfo.firmware;
-                leitor.Cliente.ResponderComandoReg("reg");
-                EnviarDataHoraEquipamento(leitor);
-                leitor.NumeroSerial = e.Dados.sn;
-                leitor.Status = true;
-                await Task.Delay(10);
-                if (!leitor.lstComandosCadastro.Any())
+                string enderecoIP = e.Conexao.Context.UserEndPoint.Address.ToString();
+                LeitorFacial leitor = OnlineControllerFace.GetInstance().Leitores.Find(a => a.Ip.Equals(enderecoIP, StringComparison.CurrentCultureIgnoreCase));
+
+                if (leitor != null)
                 {
-                    leitor.lstComandosCadastro.AddRange(await GerarComandosCadastro(new DriverFaceBrimenoSqlite().ListarComandosCadastros(leitor.Id)));
-                }
+                    leitor.Cliente = e.Conexao;
+                    leitor.QtdUsuarios = e.Dados.devinfo.useduser;
+                    leitor.QtdFaces = e.Dados.devinfo.usedface;
+                    leitor.MaximoFaces = e.Dados.devinfo.facesize;
+                    leitor.MaximoUsuarios = e.Dados.devinfo.usersize;
+                    leitor.Firmware = e.Dados.devinfo.firmware;
+                    leitor.Cliente.ResponderComandoReg("reg");
+                    EnviarDataHoraEquipamento(leitor);
+                    leitor.NumeroSerial = e.Dados.sn;
+                    leitor.Status = true;
+                    await Task.Delay(10);
+                    if (!leitor.lstComandosCadastro.Any())
+                    {
+                        leitor.lstComandosCadastro.AddRange(await GerarComandosCadastro(new DriverFaceBrimenoSqlite().ListarComandosCadastros(leitor.Id)));
+                    }
 
-                ExecutarComando(leitor);
-                OnlineControllerFace.GetInstance().manager.NotifyStatusDevice(leitor.Id, true, false, false);
-                leitor.OnlineData = DateTime.Now;
-                BuscarFacial(leitor);
-                OnlineControllerFace.GetInstance().ConfigurarEquipamento(leitor);
-                OnlineControllerFace.GetInstance().GerarComandoAdmin(leitor, leitor.DispositivoIntegrado);
+                    ExecutarComando(leitor);
+                    OnlineControllerFace.GetInstance().manager.NotifyStatusDevice(leitor.Id, true, false, false);
+                    leitor.OnlineData = DateTime.Now;
+                    BuscarFacial(leitor);
+                    OnlineControllerFace.GetInstance().ConfigurarEquipamento(leitor);
+                    OnlineControllerFace.GetInstance().GerarComandoAdmin(leitor, leitor.DispositivoIntegrado);
+                }
+                else
+                {
+                    Utils.Erro("Leitor facial " + e.Dados.sn + " e IP:" + enderecoIP + " ainda não cadastrado no sistema ou cadastrado incorretamente. Por favor, avaliar os dados.", "");
+                }
             }
-            else
+            catch (Exception ex)
             {
-                Utils.Erro("Leitor facial " + e.Dados.sn + " e IP:" + enderecoIP + " ainda não cadastrado no sistema ou cadastrado incorretamente. Por favor, avaliar os dados.", "");
+                Utils.Erro(ex, "");
             }
         }
 
@@ -812,7 +821,7 @@ namespace DriverFaceService.Servico.Online
         {
             DateTime cloudTime = DateTime.Now;
             DateTime agora = DateTime.Now;
-            DateTime dataAgora = agora.AddHours(TimeZoneInfo.Local.BaseUtcOffset.Hours * -1);
+            DateTime dataAgora = agora.ToUniversalTime();
             if (leitor.DispositivoIntegrado != null && leitor.DispositivoIntegrado.Gmt != 0)
             {
                 cloudTime = dataAgora.AddMinutes(leitor.DispositivoIntegrado.Gmt);

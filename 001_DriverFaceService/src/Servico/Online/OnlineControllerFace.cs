@@ -192,14 +192,15 @@ namespace DriverFaceService.Servico.Online
             finally
             {
                 // The finally block always runs. Readers are reported offline when connections
-                // were being accepted, and the process exits only when maquinaAtiva is still true,
-                // that is, when the loop ended for a reason other than a deliberate stop.
+                // were being accepted, and the process exits only when maquinaAtiva was still true
+                // as the loop ended, that is, for a reason other than a deliberate stop.
+                bool reiniciar = maquinaAtiva;
                 if (comunicacaoLeitor.AceitaConexao)
                 {
                     InformarFinalizado();
                 }
 
-                if (maquinaAtiva)
+                if (reiniciar)
                 {
                     FecharPortaComunicacao();
                     Utils.Erro("***********O SERVIÇO DO DRIVER FACIAL SENIOR X FOI FINALIZADO DEVIDO ALGUM PROBLEMA DE BANCO DE DADOS OU CONFIGURAÇÃO");
@@ -238,8 +239,7 @@ namespace DriverFaceService.Servico.Online
 
         /// <summary>
         /// Each reader is reported offline separately. A failure on one reader logs the error and
-        /// sets maquinaAtiva to false, which stops the process from exiting in MaquinaOnline's
-        /// finally block, and the remaining readers are still notified.
+        /// sets maquinaAtiva to false, and the remaining readers are still notified.
         /// </summary>
         private void InformarFinalizado()
         {
@@ -580,7 +580,14 @@ namespace DriverFaceService.Servico.Online
 
         private void CreateEvent_OnNotificarEquipamentosOnline(object sender, EventArgs e)
         {
-            foreach (var leitor in Leitores)
+            List<LeitorFacial> leitores;
+            // A copy taken under the lock the refresh writes under, so adding or removing a reader
+            // meanwhile does not break the loop.
+            lock (_lock)
+            {
+                leitores = Leitores.ToList();
+            }
+            foreach (var leitor in leitores)
             {
                 if (leitor != null && leitor.Cliente != null && leitor.Cliente.State == WebSocketState.Open)
                 {
@@ -1106,25 +1113,27 @@ namespace DriverFaceService.Servico.Online
             {
                 bool update = false;
 
-                // Readers are read from the database here, not from the in-memory list, so the Gmt
-                // written below only changes that copy.
+                // Readers are read from the database here; a reader already in the in-memory list
+                // is the one that gets the Gmt, the configuration and the admin user, since only it
+                // holds the connection.
                 List<LeitorFacial> leitoresBase = new DriverFaceBrimenoSqlite().Leitores();
 
                 foreach (var leitor in leitoresBase)
                 {
                     if (leitor.Id == e.Device.Id)
                     {
+                        LeitorFacial leitorAtivo = Leitores.Find(a => a.Id == leitor.Id) ?? leitor;
                         e.Device.SerialNumber = leitor.NumeroSerial;
                         e.Device.Description = leitor.NumeroSerial;
                         e.Device.Sincronized = leitor.Sincronizado;
                         e.Device.Status = leitor.Status;
-                        leitor.Gmt = e.Device.Gmt;
+                        leitorAtivo.Gmt = e.Device.Gmt;
                         new DriverFaceBrimenoSqlite().AtualizaLeitor(e.Device);
 
                         // Enviar configurações do leitor para cadastrar as senhas de usuário
-                        ConfigurarEquipamento(leitor);
+                        ConfigurarEquipamento(leitorAtivo);
 
-                        GerarComandoAdmin(leitor, e.Device);
+                        GerarComandoAdmin(leitorAtivo, e.Device);
 
                         update = true;
                         break;
@@ -1134,13 +1143,13 @@ namespace DriverFaceService.Servico.Online
                 {
                     new DriverFaceBrimenoSqlite().RegistraLeitores(e.Device, false);
                     new DriverFaceBrimeno.Utils().LogInfo($"Leitor de id [{e.Device.Id}] cadastrado com sucesso");
+                }
 
-                    // The pendency is finalized only for a newly inserted reader with a positive
-                    // id. The update path returns without finalizing.
-                    if (e.PendencyId > 0)
-                    {
-                        manager.FinalizePendency(e.PendencyId, true);
-                    }
+                // The pendency is finalized for a positive id, whether the reader was inserted or
+                // updated.
+                if (e.PendencyId > 0)
+                {
+                    manager.FinalizePendency(e.PendencyId, true);
                 }
 
             }
@@ -1299,12 +1308,9 @@ namespace DriverFaceService.Servico.Online
 
                     DateTime data = DateTime.Now;
 
-                    // Converts local time to the reader's zone: subtracting the machine's base UTC
-                    // offset gives UTC, then Gmt is added in minutes. For example, a machine at
-                    // UTC-3 showing 12:00 gives 15:00 UTC, and a reader with Gmt -180 gets 12:00
-                    // again. Only the whole-hour part of BaseUtcOffset is used, and daylight
-                    // saving is not applied because the base offset is read.
-                    data = DateTime.Now.AddHours(-1 * (TimeZoneInfo.Local.BaseUtcOffset.Hours)).AddMinutes(leitor.Gmt);
+                    // The reader's time is UTC plus its Gmt in minutes. For example, 15:00 UTC
+                    // gives a reader with Gmt -180 12:00, whatever the machine's zone.
+                    data = DateTime.UtcNow.AddMinutes(leitor.Gmt);
                     // The half second added is sent along with the time, so the reader's clock is
                     // set slightly ahead of the moment the command is built.
                     leitor.Cliente.EnviarComandoAtualizarData(data.AddMilliseconds(500));
@@ -1416,9 +1422,9 @@ namespace DriverFaceService.Servico.Online
             {
                 LeitorFacial leitorFacial = Leitores.Find(a => a.Id == e.IdDevice);
 
-                // The offline branch reports the status with empty data but does not finalize the
-                // pendency.
-                if (leitorFacial != null && leitorFacial.Cliente.State == WebSocketSharp.WebSocketState.Open)
+                // The offline branch, also taken by a reader that never connected, reports the
+                // status with empty data but does not finalize the pendency.
+                if (leitorFacial != null && leitorFacial.Cliente?.State == WebSocketSharp.WebSocketState.Open)
                 {
                     manager.NotificationDeviceStatus(e.PendencyId, e.IdDevice, leitorFacial.NumeroSerial, true,
                         leitorFacial.MaximoFaces, leitorFacial.MaximoUsuarios, leitorFacial.Firmware);
