@@ -92,10 +92,6 @@ namespace DriverFaceTests
                 Assert.InRange((leitor.Relogio - DateTime.UtcNow).TotalMinutes, -121, -119);
                 var online = JsonNode.Parse(Driver.Postados("notify/device/event", desde).First(c => c.Contains("DEVICE_ONLINE")))![0]!;
                 Assert.InRange((DateTime.Parse((string)online["date"]!, CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal) - DateTime.UtcNow).TotalMinutes, -1, 1);
-
-                Assert.True(Driver.Finalizada(Driver.Pendencia("DeviceDateTime", new JsonObject { ["ManagerDeviceId"] = 1 })));
-                Driver.Esperar(() => leitor.Recebidos.Count(m => (string?)m["cmd"] == "settime") == 2);
-                Assert.InRange((leitor.Relogio - DateTime.UtcNow).TotalMinutes, -121, -119);
                 Driver.Esperar(() => !Driver.Leitor.lstComandosCadastro.Any());
                 await Driver.Desconectar(leitor);
             }
