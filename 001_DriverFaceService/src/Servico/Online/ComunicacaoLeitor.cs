@@ -723,11 +723,7 @@ namespace DriverFaceService.Servico.Online
                 Utils.Erro(msg, "");
                 if (leitor.lstComandosCadastro.Count > 0)
                 {
-                    var lista = leitor.lstComandosCadastro.FindAll(a => a is EnviarUsuario);
-                    if (lista.Count > 0)
-                    {
-                        leitor.lstComandosCadastro.RemoveAll(a => a is EnviarUsuario);
-                    }
+                    leitor.lstComandosCadastro.RemoveAll(a => a is EnviarUsuario);
                 }
             }
             else
