@@ -8,10 +8,10 @@ export DRIVERFACE_REGISTRY="$PWD/stubs/registry.json"
 mkdir -p run/DB run/Logs
 if [ ! -f run/DB/DriverFaceBrimeno.db ]; then
   python3 -c 'import sqlite3, sys; sqlite3.connect(sys.argv[1]).executescript(open(sys.argv[2]).read())' \
-    run/DB/DriverFaceBrimeno.db 001_DriverFaceService/DB/DriverFaceBrimeno.sql
+    run/DB/DriverFaceBrimeno.db DriverFaceService/DB/DriverFaceBrimeno.sql
 fi
 dotnet build DriverFace.slnx -v q -nologo > /dev/null
 dotnet stubs/platform/bin/Debug/net10.0/Platform.dll 7790 stubs/platform/data.json &
 plataforma=$!
 trap 'kill $plataforma 2>/dev/null' EXIT
-dotnet 001_DriverFaceService/bin/Debug/net10.0/DriverFaceService.dll
+dotnet DriverFaceService/bin/Debug/net10.0/DriverFaceService.dll
