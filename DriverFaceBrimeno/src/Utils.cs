@@ -12,13 +12,13 @@ namespace DriverFaceBrimeno
         /// One unnamed mutex shared by every log method. It keeps threads of this process from
         /// writing log files at the same moment.
         /// </summary>
-        private static Mutex mutexErro = new Mutex(false);
+        private static Mutex mutexLog = new Mutex(false);
 
         #region Gerar Arquivo de Log 
 
         public void LogError(Exception ex, string mensage = "", string NumSerie = "")
         {
-            mutexErro.WaitOne();
+            mutexLog.WaitOne();
             // Write failures are swallowed so that logging never throws into the caller.
             try
             {
@@ -28,12 +28,12 @@ namespace DriverFaceBrimeno
                 }
             }
             catch (Exception) { }
-            finally { mutexErro.ReleaseMutex(); }
+            finally { mutexLog.ReleaseMutex(); }
         }
 
         public void LogError(string mensage, string NumSerie = "")
         {
-            mutexErro.WaitOne();
+            mutexLog.WaitOne();
             try
             {
                 using (StreamWriter writer = new StreamWriter(FileNameLog(SearchPath(), "Error", NumSerie), true))
@@ -42,14 +42,14 @@ namespace DriverFaceBrimeno
                 }
             }
             catch (Exception) { }
-            finally { mutexErro.ReleaseMutex(); }
+            finally { mutexLog.ReleaseMutex(); }
         }
 
         public void LogInfo(string message, string numSerie = "")
         {
             try
             {
-                mutexErro.WaitOne();
+                mutexLog.WaitOne();
                 var filePath = FileNameLog(SearchPath(), "Info", numSerie);
                 var fullMessage = $"[{DateTime.Now:dd/MM/yyyy HH:mm:ss}] - {message}";
 
@@ -59,12 +59,12 @@ namespace DriverFaceBrimeno
                 }
             }
             catch { }
-            finally { mutexErro.ReleaseMutex(); }
+            finally { mutexLog.ReleaseMutex(); }
         }
 
         public void LogSenior(string mensage, string NumSerie = "")
         {
-            mutexErro.WaitOne();
+            mutexLog.WaitOne();
             try
             {
                 using (StreamWriter writer = new StreamWriter(FileNameLog(SearchPath(), "CommunicationSenior", NumSerie), true))
@@ -73,12 +73,12 @@ namespace DriverFaceBrimeno
                 }
             }
             catch { }
-            finally { mutexErro.ReleaseMutex(); }
+            finally { mutexLog.ReleaseMutex(); }
         }
 
         static string FileNameLog(string path, string tipo, string NumSerie = "")
         {
-            bool flag = false;
+            bool arquivoDisponivel = false;
             int fileNumber = 1;
             string fileNumberFormat = fileNumber > 1 ? " (" + fileNumber.ToString() + ")" : "";
             String _file = Path.Combine(path, tipo + (NumSerie != "" ? " - [" + NumSerie + "] " : "") + fileNumberFormat + ".txt");
@@ -90,7 +90,7 @@ namespace DriverFaceBrimeno
             {
                 if (!File.Exists(_file))
                 {
-                    flag = true;
+                    arquivoDisponivel = true;
                 }
                 else
                 {
@@ -103,10 +103,10 @@ namespace DriverFaceBrimeno
                     }
                     else
                     {
-                        flag = true;
+                        arquivoDisponivel = true;
                     }
                 }
-            } while (!flag);
+            } while (!arquivoDisponivel);
 
             return _file;
         }

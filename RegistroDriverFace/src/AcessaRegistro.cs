@@ -90,8 +90,8 @@ namespace RegistroDriverFace
         /// </summary>
         private RegistryKey CriarEstruturaRegistro(RegistryKey baseKey, RegistroConf registro)
         {
-            using RegistryKey brimenotKey = EnsureSubKey(baseKey, "Brimeno");
-            RegistryKey key = EnsureSubKey(brimenotKey, "DriverFacialSeniorX");
+            using RegistryKey brimenoKey = EnsureSubKey(baseKey, "Brimeno");
+            RegistryKey key = EnsureSubKey(brimenoKey, "DriverFacialSeniorX");
 
             key.SetValue("Projeto", registro.Projeto, RegistryValueKind.DWord);
             return key;

@@ -23,14 +23,14 @@ namespace DriverFaceBrimeno.Record
 
                 // Registry.GetValue returns null when the key is absent, so ToString throws and
                 // the method returns null.
-                var versao = Microsoft.Win32.Registry.GetValue(key, "Projeto", "").ToString();
+                var projeto = Microsoft.Win32.Registry.GetValue(key, "Projeto", "").ToString();
 
-                if (versao != null)
+                if (projeto != null)
                 {
                     _record.NomeChave = NameRecord;
                     // An empty or non-numeric Projeto throws FormatException, which also ends in
                     // null.
-                    _record.Projeto = int.Parse(versao);
+                    _record.Projeto = int.Parse(projeto);
                     _record.LogCaminho = Microsoft.Win32.Registry.GetValue(key, "LogCaminho", _record.LogCaminho).ToString();
                     _record.CaminhoInstalacao = Microsoft.Win32.Registry.GetValue(key, "CaminhoInstalacao", "").ToString();
 

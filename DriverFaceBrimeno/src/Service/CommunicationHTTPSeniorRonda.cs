@@ -92,11 +92,11 @@ namespace DriverFaceBrimeno.Service
                     HttpResponseMessage response = await httpClient.GetAsync(url);
                     if (response.IsSuccessStatusCode)
                     {
-                        Stream responseF = await response.Content.ReadAsStreamAsync();
+                        Stream conteudo = await response.Content.ReadAsStreamAsync();
                         // Sizing the buffer from Length requires a seekable content stream. A
                         // single ReadAsync may also return fewer bytes than requested.
-                        photo = new byte[responseF.Length];
-                        await responseF.ReadAsync(photo, 0, photo.Length);
+                        photo = new byte[conteudo.Length];
+                        await conteudo.ReadAsync(photo, 0, photo.Length);
                         var img = Convert.ToBase64String(photo);
 
                         

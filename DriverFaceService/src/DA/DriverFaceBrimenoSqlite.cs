@@ -21,19 +21,19 @@ namespace DriverFaceService.DA
         /// Inserts a reader row; Status always starts as 'False' and booleans are stored as their
         /// text form ('True'/'False').
         /// </summary>
-        public void RegistraLeitores(DriverFaceBrimeno.Entity.Device device, bool sincrozado)
+        public void RegistraLeitores(DriverFaceBrimeno.Entity.Device device, bool sincronizado)
         {
             try
             {
-                string inserirUsuarioAInserirSenha = "";
-                string divisoraPraOsUsuarioAInserirSenha = "";
+                string colunasAdmin = "";
+                string valoresAdmin = "";
                 List<DbParameter> parametros = new List<DbParameter>();
                 // Admin columns are only written when both user name and password are present;
                 // otherwise they are left out of the insert entirely.
                 if (!string.IsNullOrEmpty(device.UserName) && !string.IsNullOrEmpty(device.Password))
                 {
-                    inserirUsuarioAInserirSenha = ", UsuarioAdmin, SenhaAdmin";
-                    divisoraPraOsUsuarioAInserirSenha = ", @UsuarioAdmin, @SenhaAdmin";
+                    colunasAdmin = ", UsuarioAdmin, SenhaAdmin";
+                    valoresAdmin = ", @UsuarioAdmin, @SenhaAdmin";
                     parametros.Add(new System.Data.SQLite.SQLiteParameter("@UsuarioAdmin", device.UserName));
                     parametros.Add(new System.Data.SQLite.SQLiteParameter("@SenhaAdmin", device.Password));
                 }
@@ -53,14 +53,14 @@ namespace DriverFaceService.DA
 
                 // Id and Gmt are numeric and go into the SQL text directly; string fields go
                 // through parameters.
-                var query = string.Concat("INSERT INTO LeitorFacial(IdLeitorFacial, NumeroSerial, Ip, Status, Sincronizado, Gmt ", inserirUsuarioAInserirSenha, ") " +
+                var query = string.Concat("INSERT INTO LeitorFacial(IdLeitorFacial, NumeroSerial, Ip, Status, Sincronizado, Gmt ", colunasAdmin, ") " +
                    "VALUES (",
                        device.Id, ", ",
                        "@NumeroSerial, ",
                        "@Ip, ",
                        "'False', ",
-                       "'", sincrozado, "', ",
-                       device.Gmt, divisoraPraOsUsuarioAInserirSenha, ")");
+                       "'", sincronizado, "', ",
+                       device.Gmt, valoresAdmin, ")");
                 // Null serial or IP is stored as '' rather than NULL.
                 parametros.Add(new System.Data.SQLite.SQLiteParameter("@NumeroSerial", device.SerialNumber ?? ""));
                 parametros.Add(new System.Data.SQLite.SQLiteParameter("@Ip", device.NetworkIdentification ?? ""));
@@ -440,12 +440,12 @@ namespace DriverFaceService.DA
         {
             try
             {
-                List<LeitorFacial> LeitorFaciais = new List<LeitorFacial>();
+                List<LeitorFacial> leitores = new List<LeitorFacial>();
                 using (var dr = base.ExecuteReader("SELECT * FROM LeitorFacial"))
                 {
                     while (dr != null && dr.Read())
                     {
-                        LeitorFaciais.Add(
+                        leitores.Add(
                             new LeitorFacial
                             {
                                 Id = int.Parse(dr["IdLeitorFacial"].ToString()),
@@ -459,7 +459,7 @@ namespace DriverFaceService.DA
                             });
                     }
                 }
-                return LeitorFaciais;
+                return leitores;
             }
             catch (System.Exception ex)
             {
@@ -476,12 +476,12 @@ namespace DriverFaceService.DA
         {
             try
             {
-                List<LeitorFacial> LeitorFaciais = new List<LeitorFacial>();
+                List<LeitorFacial> leitores = new List<LeitorFacial>();
                 using (var dr = base.ExecuteReader($"SELECT * FROM LeitorFacial"))
                 {
                     while (dr != null && dr.Read())
                     {
-                        LeitorFaciais.Add(
+                        leitores.Add(
                             new LeitorFacial
                             {
                                 Id = int.Parse(dr["IdLeitorFacial"].ToString()),
@@ -490,7 +490,7 @@ namespace DriverFaceService.DA
                             });
                     }
                 }
-                return LeitorFaciais;
+                return leitores;
             }
             catch (System.Exception ex)
             {
@@ -646,7 +646,7 @@ namespace DriverFaceService.DA
         /// Cards on this reader whose owners are not yet registered in PessoaLeitorFacial, capped
         /// at limit rows.
         /// </summary>
-        public List<DriverFaceBrimeno.Entity.Person> BuscarPessoasSemCartao(long id, int limit)
+        public List<DriverFaceBrimeno.Entity.Person> BuscarPessoasSemFoto(long id, int limit)
         {
             List<Person> list = new List<Person>();
 

@@ -27,6 +27,6 @@ namespace DriverFaceService.DA
         /// </summary>
         void InserirCartao(long id, int ownerId, long cardNumber, string name);
         void ExcluirCartao(long id);
-        List<DriverFaceBrimeno.Entity.Person> BuscarPessoasSemCartao(long id, int limit);
+        List<DriverFaceBrimeno.Entity.Person> BuscarPessoasSemFoto(long id, int limit);
     }
 }

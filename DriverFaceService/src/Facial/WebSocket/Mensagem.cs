@@ -27,11 +27,11 @@ namespace DriverFaceService.Facial.WebSocket
         private Dictionary<string, Action<JObject>> mensagemEntrada;
 
         private bool aceitaConexao;
-        public Mensagem(ServiceEventos i, bool aceitaConexao)
+        public Mensagem(ServiceEventos serviceEventos, bool aceitaConexao)
         {
             this.aceitaConexao = aceitaConexao;
             this.equipamento = "";
-            this.svRetorno = i;
+            this.svRetorno = serviceEventos;
             serviceComando = new ServiceComando(this, this.svRetorno);
             serviceRetorno = new ServiceRetorno(this, this.svRetorno);
             IniciarMensagemEntrada();

@@ -13,17 +13,17 @@ namespace DriverFaceService.Facial.WebSocket
     {
         private Dictionary<string, Action<JObject>> mensagemComando;
 
-        private Dictionary<string, Action<JObject>> TiposSendLogBackupnum;
+        private Dictionary<string, Action<JObject>> TiposSendUserBackupnum;
 
         private Mensagem mensagem;
         private ServiceEventos retorno;
 
         public ServiceComando(Mensagem mensagem, ServiceEventos retorno)
         {
-            this.retorno = retorno; ;
+            this.retorno = retorno;
             this.mensagem = mensagem;
             IniciarMensagemComando();
-            IniciarTiposSendLogBackupnum();
+            IniciarTiposSendUserBackupnum();
         }
 
         public void ValidarComando(JObject json)
@@ -40,13 +40,13 @@ namespace DriverFaceService.Facial.WebSocket
             mensagemComando.Add("sendlog", ProcessarSendLog);
         }
 
-        private void IniciarTiposSendLogBackupnum()
+        private void IniciarTiposSendUserBackupnum()
         {
-            TiposSendLogBackupnum = new Dictionary<string, Action<JObject>>();
-            TiposSendLogBackupnum.Add("50", ProcessarSendUserFoto);
-            TiposSendLogBackupnum.Add("11", ProcessarSendUserCartao);
-            TiposSendLogBackupnum.Add("10", ProcessarSendUserSenha);
-            TiposSendLogBackupnum.Add("0", ProcessarSendUserTodos);
+            TiposSendUserBackupnum = new Dictionary<string, Action<JObject>>();
+            TiposSendUserBackupnum.Add("50", ProcessarSendUserFoto);
+            TiposSendUserBackupnum.Add("11", ProcessarSendUserCartao);
+            TiposSendUserBackupnum.Add("10", ProcessarSendUserSenha);
+            TiposSendUserBackupnum.Add("0", ProcessarSendUserTodos);
         }
 
 
@@ -66,7 +66,7 @@ namespace DriverFaceService.Facial.WebSocket
 
         private void ProcessarSendUser(JObject json)
         {
-            if (TiposSendLogBackupnum.TryGetValue(json["backupnum"].ToString(), out var processar))
+            if (TiposSendUserBackupnum.TryGetValue(json["backupnum"].ToString(), out var processar))
                 processar.Invoke(json);
             mensagem.ResponderComandoOK("senduser");
 

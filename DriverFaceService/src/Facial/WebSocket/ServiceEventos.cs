@@ -255,11 +255,11 @@ namespace DriverFaceService.Facial.WebSocket
         /// <summary>
         /// Raised only after a successful cleanuser. The log text names the receive-user event.
         /// </summary>
-        internal void ExcluiuTodos(bool v, Mensagem conexao)
+        internal void ExcluiuTodos(bool retorno, Mensagem conexao)
         {
             try
             {
-                NotificarExcluirTodos args = new NotificarExcluirTodos(v, conexao);
+                NotificarExcluirTodos args = new NotificarExcluirTodos(retorno, conexao);
                 if (OnExcluirTodos != null)
                 {
                     OnExcluirTodos.Invoke(typeof(ComunicacaoLeitor), args);

@@ -100,8 +100,8 @@ public class ServiceRetorno
     {
         // Raised for both success and failure, and the reader's result is passed through
         // unchanged.
-        using var sUsu = JsonSerializer.Deserialize<RetornoUsuarioCartao>(json.ToString());
-        retorno.NotificarCadastroUsuario(sUsu.result, sUsu, mensagem);
+        using var usuario = JsonSerializer.Deserialize<RetornoUsuarioCartao>(json.ToString());
+        retorno.NotificarCadastroUsuario(usuario.result, usuario, mensagem);
     }
     /// <summary>
     /// Processa a resposta do getuserinfo. Este comando sempre vai retornar em 2 etapas: 

@@ -266,12 +266,12 @@ namespace DriverFaceService.Servico.Online
         {
             // Readers are matched by Ip through leitoresComparer, so a reader whose id changed but
             // whose Ip did not is kept as the same entry.
-            List<LeitorFacial> leitorFaciais = new List<LeitorFacial>(CarregaLeitores());
+            List<LeitorFacial> leitoresFaciais = new List<LeitorFacial>(CarregaLeitores());
 
             // Entries in memory whose Ip no longer appears in storage are removed and their open
             // connection is closed. The new list is computed after the removal, so only Ips
             // missing from memory are added.
-            List<LeitorFacial> removerLeitores = Leitores.Except(leitorFaciais, new leitoresComparer()).ToList();
+            List<LeitorFacial> removerLeitores = Leitores.Except(leitoresFaciais, new leitoresComparer()).ToList();
 
             foreach (var leitor in removerLeitores)
             {
@@ -288,7 +288,7 @@ namespace DriverFaceService.Servico.Online
 
             }
 
-            List<LeitorFacial> adicionarLeitores = leitorFaciais.Except(Leitores, new leitoresComparer()).ToList();
+            List<LeitorFacial> adicionarLeitores = leitoresFaciais.Except(Leitores, new leitoresComparer()).ToList();
 
             foreach (var leitor in adicionarLeitores)
             {
@@ -391,10 +391,10 @@ namespace DriverFaceService.Servico.Online
                                     // Selects the person's card whose technology matches the
                                     // reader's badge reader. People without such a card are
                                     // skipped without any log entry.
-                                    bool aceitoWiegannn = BuscarCartaoTecnologia(person, leitoraDeCracha);
+                                    bool cartaoAceito = BuscarCartaoTecnologia(person, leitoraDeCracha);
 
 
-                                    if (aceitoWiegannn && new DriverFaceBrimenoSqlite().RegistraPessoa(e.IdDevice, person))
+                                    if (cartaoAceito && new DriverFaceBrimenoSqlite().RegistraPessoa(e.IdDevice, person))
                                     {
                                         if (new DriverFaceBrimenoSqlite().InserirComando(leitorFacial, person, 1, SaidaWiegand26(leitorFacial)))
                                         {
@@ -532,11 +532,11 @@ namespace DriverFaceService.Servico.Online
 
                         // The TIPO property is compared as text with the integer value of the enum
                         // member, so a stored value such as "02" would not match.
-                        var bTipo = leitorFacial?.DispositivoIntegrado?.extensibleConfiguration?.extensiblePropertyList.Find(a => a.key.ToUpper().Equals("TIPO"));
+                        var propriedadeTipo = leitorFacial?.DispositivoIntegrado?.extensibleConfiguration?.extensiblePropertyList.Find(a => a.key.ToUpper().Equals("TIPO"));
 
-                        if (bTipo != null)
+                        if (propriedadeTipo != null)
                         {
-                            if (bTipo.value.Equals(((int)DriverFaceService.Servico.BI.Entidade.Extensiveis.Tipo.Porta).ToString()))
+                            if (propriedadeTipo.value.Equals(((int)DriverFaceService.Servico.BI.Entidade.Extensiveis.Tipo.Porta).ToString()))
                             {
                                 // For door devices, server validation is sent again with the
                                 // sensor setting and one release is issued before the full
@@ -604,11 +604,11 @@ namespace DriverFaceService.Servico.Online
             {
                 // The number of people to fetch is the reader's user count minus the people sent
                 // with photos. For example, 500 users and 320 with photos fetches up to 180.
-                var tolCard = (leitor.QtdUsuarios - e.QtdPessoasFoto);
+                var qtdSemFoto = (leitor.QtdUsuarios - e.QtdPessoasFoto);
 
-                var personsWithoutCard = Sistema.BuscarPessoasSemCartao(e.dispositivo, tolCard);
+                var personsWithoutPhoto = Sistema.BuscarPessoasSemFoto(e.dispositivo, qtdSemFoto);
 
-                foreach (var person in personsWithoutCard)
+                foreach (var person in personsWithoutPhoto)
                 {
                     Sistema.InserirComando(leitor, person, 1, SaidaWiegand26(leitor));
                 }
@@ -711,15 +711,15 @@ namespace DriverFaceService.Servico.Online
         {
             // errorCode 344 with operation KEEP_PENDENCY asks the platform to keep the pendency
             // rather than close it.
-            DriverFaceBrimeno.Entity.Pendencys.PendencyRemove TESTEREMOVE = new DriverFaceBrimeno.Entity.Pendencys.PendencyRemove();
-            TESTEREMOVE.pendencyId = pendencyId;
-            TESTEREMOVE.errorCode = 344; // Tentativa de finalizar
-            TESTEREMOVE.operation = "KEEP_PENDENCY";
+            DriverFaceBrimeno.Entity.Pendencys.PendencyRemove pendencia = new DriverFaceBrimeno.Entity.Pendencys.PendencyRemove();
+            pendencia.pendencyId = pendencyId;
+            pendencia.errorCode = 344; // Tentativa de finalizar
+            pendencia.operation = "KEEP_PENDENCY";
 
-            List<DriverFaceBrimeno.Entity.Pendencys.PendencyRemove> TESTEREMOVELIST = new List<DriverFaceBrimeno.Entity.Pendencys.PendencyRemove>();
-            TESTEREMOVELIST.Add(TESTEREMOVE);
+            List<DriverFaceBrimeno.Entity.Pendencys.PendencyRemove> pendencias = new List<DriverFaceBrimeno.Entity.Pendencys.PendencyRemove>();
+            pendencias.Add(pendencia);
 
-            manager.FinalizePendency(TESTEREMOVELIST);
+            manager.FinalizePendency(pendencias);
         }
 
         /// <summary>
@@ -819,8 +819,8 @@ namespace DriverFaceService.Servico.Online
         /// </summary>
         private void TimerCallback(object? state)
         {
-            int dsp = (int)state;
-            LeitorFacial leitorFacial = Leitores.Find(a => a.Id == dsp);
+            int dispositivo = (int)state;
+            LeitorFacial leitorFacial = Leitores.Find(a => a.Id == dispositivo);
 
             if (leitorFacial != null && leitorFacial.EstadoEmergencia)
             {
@@ -950,13 +950,13 @@ namespace DriverFaceService.Servico.Online
             }
         }
 
-        private bool VerificaBancoVazio(long dsp)
+        private bool VerificaBancoVazio(long dispositivo)
         {
             try
             {
                 // A limit of 1 is enough to tell whether any row exists. A query error returns
                 // false, so the reader is not wiped.
-                var pessoasNaBase = Sistema.BuscarPessoasSemCartao(dsp, 1);
+                var pessoasNaBase = Sistema.BuscarPessoasSemFoto(dispositivo, 1);
 
                 return pessoasNaBase.Count() <= 0;
             } catch (Exception ex)
@@ -1097,11 +1097,11 @@ namespace DriverFaceService.Servico.Online
         private static void RemoverLeitorNaoConfigurado(DriverFaceBrimeno.Events.NotificarRegistroDispositivo e, DriverFaceBrimenoSqlite driverFaceBase, List<LeitorFacial> leitoresBase)
         {
             // Remove os leitores que foram cadastrados na base porém não existem mais cadastrados na plataforma
-            var idsLista2 = new HashSet<long>(e.Devices.Select(x => x.Id));
+            var idsPlataforma = new HashSet<long>(e.Devices.Select(x => x.Id));
 
-            var list = leitoresBase.Where(x => !idsLista2.Contains(x.Id)).ToList();
+            var leitoresRemovidos = leitoresBase.Where(x => !idsPlataforma.Contains(x.Id)).ToList();
 
-            foreach (var leitor in list)
+            foreach (var leitor in leitoresRemovidos)
             {
                 driverFaceBase.DeletaLeitor(leitor.Id);
             }
@@ -1446,10 +1446,10 @@ namespace DriverFaceService.Servico.Online
             }
         }
 
-        private int GetPendecyID(DriverFaceBrimeno.Entity.Pendencys.ReceivedPendencys listPendecy, int idDevice)
+        private int GetPendencyID(DriverFaceBrimeno.Entity.Pendencys.ReceivedPendencys listPendency, int idDevice)
         {
             // Throws when the list has no status entry for the device.
-            return listPendecy.DeviceStatus.FirstOrDefault(p => p.managerDeviceId == idDevice).pendencyId;
+            return listPendency.DeviceStatus.FirstOrDefault(p => p.managerDeviceId == idDevice).pendencyId;
         }
 
         public async void RegistraUsuario(object sender, DriverFaceBrimeno.Events.NotificarRegistroUsuario e)
@@ -1463,10 +1463,10 @@ namespace DriverFaceService.Servico.Online
                     DriverFaceBrimeno.Entity.Reader leitoraDeCracha = comunicacaoLeitor.BuscarLeitoraCracha(leitorFacial);
                     if (leitoraDeCracha != null)
                     {
-                        bool aceitoWiegannn = BuscarCartaoTecnologia(e.Person, leitoraDeCracha);
+                        bool cartaoAceito = BuscarCartaoTecnologia(e.Person, leitoraDeCracha);
 
 
-                        if (aceitoWiegannn)
+                        if (cartaoAceito)
                         {
                             // A matching card must also have a non-empty number. When
                             // RegistraPessoa returns false, the pendency is still finalized as
@@ -1734,9 +1734,9 @@ namespace DriverFaceService.Servico.Online
 
             try
             {
-                var bSensor = leitor?.DispositivoIntegrado?.extensibleConfiguration?.extensiblePropertyList.Find(a => a.key.ToUpper().Equals("TIPO_SENSOR"));
+                var propriedadeSensor = leitor?.DispositivoIntegrado?.extensibleConfiguration?.extensiblePropertyList.Find(a => a.key.ToUpper().Equals("TIPO_SENSOR"));
 
-                int sensor = int.Parse(bSensor.value);
+                int sensor = int.Parse(propriedadeSensor.value);
 
                 if (sensor > 0 && sensor <= 2)
                 {
@@ -1760,11 +1760,11 @@ namespace DriverFaceService.Servico.Online
         {
             try
             {
-                var fCartao = propriedades.Find(a => a.key.ToUpper().Equals("FORMATO_CARTAO"));
+                var formatoCartao = propriedades.Find(a => a.key.ToUpper().Equals("FORMATO_CARTAO"));
 
-                if (fCartao != null)
+                if (formatoCartao != null)
                 {
-                    configLeitor.cardformat = Convert.ToInt32(fCartao.value);
+                    configLeitor.cardformat = Convert.ToInt32(formatoCartao.value);
                 }
             }
             catch
@@ -1780,12 +1780,12 @@ namespace DriverFaceService.Servico.Online
         {
             try
             {
-                var TempoPorta = propriedades.Find(a => a.key.ToUpper().Equals("TEMPO_PORTA"));
+                var propriedadeTempo = propriedades.Find(a => a.key.ToUpper().Equals("TEMPO_PORTA"));
 
 
-                if (TempoPorta != null)
+                if (propriedadeTempo != null)
                 {
-                    var tempo = Convert.ToInt32(TempoPorta.value);
+                    var tempo = Convert.ToInt32(propriedadeTempo.value);
 
                     if (tempo > 0 && tempo <= 99)
                     {
@@ -1870,16 +1870,16 @@ namespace DriverFaceService.Servico.Online
         {
             var propriedades = leitor?.DispositivoIntegrado?.extensibleConfiguration?.extensiblePropertyList;
 
-            var bTipo = propriedades?.Find(a => a.key.ToUpper().Equals("TIPO"));
+            var propriedadeTipo = propriedades?.Find(a => a.key.ToUpper().Equals("TIPO"));
 
-            if (bTipo != null)
+            if (propriedadeTipo != null)
             {
-                if (bTipo.value.Equals(((int)DriverFaceService.Servico.BI.Entidade.Extensiveis.Tipo.Catraca_Easy).ToString()))
+                if (propriedadeTipo.value.Equals(((int)DriverFaceService.Servico.BI.Entidade.Extensiveis.Tipo.Catraca_Easy).ToString()))
                 {
                     leitor.TipoEquipamento = DriverFaceService.Servico.BI.Entidade.Extensiveis.Tipo.Catraca_Easy;
                     cmdServerValida = new DriverFaceService.Facial.Comando.ServidorValida(2, 1, 0);
                 }
-                else if (bTipo.value.Equals(((int)DriverFaceService.Servico.BI.Entidade.Extensiveis.Tipo.Porta).ToString()))
+                else if (propriedadeTipo.value.Equals(((int)DriverFaceService.Servico.BI.Entidade.Extensiveis.Tipo.Porta).ToString()))
                 {
                     leitor.TipoEquipamento = DriverFaceService.Servico.BI.Entidade.Extensiveis.Tipo.Porta;
 
