@@ -27,8 +27,7 @@ namespace RegistroDriverFace
                     using RegistryKey? driverFacialKey = brimenoKey.OpenSubKey("DriverFacialSeniorX");
                     if (driverFacialKey != null)
                     {
-                        object? projetoValue = driverFacialKey.GetValue("Projeto");
-                        registro.Projeto = projetoValue is int i ? i : 0;
+                        registro.Projeto = driverFacialKey.GetValue("Projeto") is int projeto ? projeto : 0;
                         registro.TempoComunicacaoInicial = driverFacialKey.GetValue("TempoComunicacaoInicial") is int tempo ? tempo : 0;
 
                         string? portaStr = driverFacialKey.GetValue("PortaLeitor", "")?.ToString();
@@ -107,7 +106,7 @@ namespace RegistroDriverFace
             key.SetValue("TempoComunicacaoInicial",registro.TempoComunicacaoInicial, RegistryValueKind.DWord);
             key.SetValue("CaminhoInstalacao", registro.CaminhoInstalacao, RegistryValueKind.String);
             key.SetValue("PortaLeitor", registro.PortaLeitor.Valor, RegistryValueKind.DWord);
-            key.SetValue("Projeto", registro.Projeto.ToString(), RegistryValueKind.DWord);
+            key.SetValue("Projeto", registro.Projeto, RegistryValueKind.DWord);
 
             if (registro.Projeto == (int)TipoProjeto.RondaX)
             {

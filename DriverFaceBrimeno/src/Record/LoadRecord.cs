@@ -14,7 +14,7 @@ namespace DriverFaceBrimeno.Record
             // This default applies only until the registry value LogCaminho overwrites it.
             var _record = new WindowsRecord
             {
-                LogCaminho = Path.Combine(AppDomain.CurrentDomain.BaseDirectory.ToString(), "DriverFacial", "DriverFacial", "Logs")
+                LogCaminho = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "DriverFacial", "DriverFacial", "Logs")
             };
 
             try

@@ -163,8 +163,7 @@ public class CommunicationHTTP
             {
                 var responseContentString = await response.Content.ReadAsStringAsync();
                 utils.LogSenior($"[RESPOSTA] [{endpoint}] [{endpoint}] {responseContentString}","");
-                var dispositivo = JsonConvert.DeserializeObject<Device>(responseContentString);                 
-                return dispositivo;                 
+                return JsonConvert.DeserializeObject<Device>(responseContentString);
             }
             else
             {
@@ -197,8 +196,7 @@ public class CommunicationHTTP
             {
                 var responseContentString = await response.Content.ReadAsStringAsync();
                 utils.LogSenior($"[RESPOSTA] [{endpoint}] [{endpoint}] {responseContentString}","");
-                var dataCard = JsonConvert.DeserializeObject<List<AccessCard>>(responseContentString);
-                return dataCard;
+                return JsonConvert.DeserializeObject<List<AccessCard>>(responseContentString);
             }
             else
             {
@@ -234,8 +232,7 @@ public class CommunicationHTTP
             {
                 var responseContentString = await response.Content.ReadAsStringAsync();
                 utils.LogSenior($"[RESPOSTA] [{endpoint}] [{endpoint}] {responseContentString}","");
-                var pessoa = JsonConvert.DeserializeObject<Person>(responseContentString);
-                return pessoa;
+                return JsonConvert.DeserializeObject<Person>(responseContentString);
             }
             else
             {
@@ -271,8 +268,7 @@ public class CommunicationHTTP
             {
                 var responseContentString = await response.Content.ReadAsStringAsync();                
                 utils.LogSenior($"[RESPOSTA] [{endpoint}] [{endpoint}] {responseContentString}","");                
-                var pessoa = JsonConvert.DeserializeObject<Person>(responseContentString);
-                return pessoa;
+                return JsonConvert.DeserializeObject<Person>(responseContentString);
             }
             else
             {
@@ -306,8 +302,7 @@ public class CommunicationHTTP
                 var responseContentString = await response.Content.ReadAsStringAsync();
                 utils.LogSenior($"[RESPOSTA] [{endpoint}] {responseContentString}", "");
 
-                var pessoa = JsonConvert.DeserializeObject<PersonInfo>(responseContentString);
-                return pessoa;
+                return JsonConvert.DeserializeObject<PersonInfo>(responseContentString);
             }
             else
             {
@@ -342,8 +337,7 @@ public class CommunicationHTTP
             {
                 var responseContentString = await response.Content.ReadAsStringAsync();                
                 utils.LogSenior($"[RESPOSTA] [{endpoint}] {responseContentString}","");                
-                var pessoa = JsonConvert.DeserializeObject<List<Person>>(responseContentString);
-                return pessoa;
+                return JsonConvert.DeserializeObject<List<Person>>(responseContentString);
             }
             else
             {
@@ -418,10 +412,7 @@ public class CommunicationHTTP
             {
                 var responseContentString = await response.Content.ReadAsStringAsync();
                 utils.LogSenior($"[RESPOSTA] [{endpoint}] {responseContentString}","");                
-                var pendencias = JsonConvert.DeserializeObject<ReceivedPendencys>(responseContentString);
-
-
-                return pendencias;
+                return JsonConvert.DeserializeObject<ReceivedPendencys>(responseContentString);
             }
             else
             {
@@ -454,10 +445,7 @@ public class CommunicationHTTP
             {
                 var responseContentString = await response.Content.ReadAsStringAsync();                
                 utils.LogSenior($"[RESPOSTA] [{endpoint}] {responseContentString}","");                
-                var pendencias = JsonConvert.DeserializeObject<ReceivedPendencys>(responseContentString);
-
-
-                return pendencias;
+                return JsonConvert.DeserializeObject<ReceivedPendencys>(responseContentString);
             }
             else
             {
@@ -538,8 +526,7 @@ public class CommunicationHTTP
             {
                 var responseContentString = await response.Content.ReadAsStringAsync();                
                 utils.LogSenior($"[RESPOSTA] [{endpoint}] {responseContentString}","");                
-                var driver = JsonSerializer.Deserialize<Driver>(responseContentString);
-                return driver;                 
+                return JsonSerializer.Deserialize<Driver>(responseContentString);
             }
             else
             {
@@ -834,7 +821,6 @@ public class CommunicationHTTP
     /// </summary>
     public async Task NotificarAcesso(List<NotificarAcesso> notificar)
     {
-        var resposta = new RespostaAcesso();
         try
         {
             string endpoint = $"notify/person/access";

@@ -108,7 +108,7 @@ namespace DriverFaceService.DA
                             string senha = string.Empty;
                             if (!device.Password.IsNullOrEmpty())
                             {
-                                senha = device.Password.ToString();
+                                senha = device.Password;
                                 var regex = new Regex("^[0-9]+$");
                                 senha = regex.IsMatch(senha) ? senha : "123456";
                                 senha = senha.Length > 8 ? "123456" : senha;

@@ -42,22 +42,18 @@ namespace DriverFaceService.DA.Bancos
         }
         public DbCommand Comando(string query, DbConnection conexao)
         {
-            DbCommand command = new SQLiteCommand(query, (SQLiteConnection)conexao);
-
-            return command;
+            return new SQLiteCommand(query, (SQLiteConnection)conexao);
         }
         public DbParameter Parametro(string parameterName, object value)
         {
-            SQLiteParameter dbParameter = new SQLiteParameter(parameterName, value);
-            return dbParameter;
+            return new SQLiteParameter(parameterName, value);
         }
         public DbParameter ParametroDateTime(string parameterName, object value)
         {
-            SQLiteParameter dbParameter = new SQLiteParameter(parameterName, DbType.DateTime)
+            return new SQLiteParameter(parameterName, DbType.DateTime)
             {
                 Value = value
             };
-            return dbParameter;
         }
         /// <summary>
         /// True only when a connection could be opened; the connection is closed again straight

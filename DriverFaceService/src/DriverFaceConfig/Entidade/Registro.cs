@@ -28,7 +28,7 @@ namespace DriverFaceService.DriverFaceConfig.Entidade
         /// Fixed when the object is created. With a base directory of C:\Svc\ the result is
         /// C:\Svc\\DriverFace\LogErro, since a backslash is always added.
         /// </summary>
-        private string logCaminho = AppDomain.CurrentDomain.BaseDirectory.ToString() + "\\DriverFace\\LogErro";
+        private string logCaminho = AppDomain.CurrentDomain.BaseDirectory + "\\DriverFace\\LogErro";
 
         public string LogCaminho { get { return logCaminho; } set { logCaminho = value; } }
 

@@ -37,8 +37,7 @@ namespace DriverFaceService.Facial.Comando
 
         private void LerFoto(BI.Entidade.Usuario usuario)
         {
-            string foto = "";
-            foto = Servico.Utils.FormatarImagemPadraoLeitor(usuario.foto, 800, 800, 50, true);
+            string foto = Servico.Utils.FormatarImagemPadraoLeitor(usuario.foto, 800, 800, 50, true);
             if (foto != null)
             {
                 this.record = foto;

@@ -18,9 +18,8 @@ namespace DriverFaceService.Facial.Comando
         public override T MontarComando<T>(object o)
         {
             this.cmd = "deleteuser";
-            // o must be a boxed long. A boxed int or null throws at the (long) cast before Convert
-            // is reached.
-            this.enrollid = Convert.ToInt64((long)o);            
+            // o must be a boxed long. A boxed int or null throws at the (long) cast.
+            this.enrollid = (long)o;            
             this.backupnum = 13;
             return (T)(object)this;
         }

@@ -166,7 +166,7 @@ namespace DriverFaceService.Facial.WebSocket
                 {
                     ret = descricao,
                     result = true,
-                    cloudtime = DateTime.Now.AddSeconds(0).ToString("yyyy-MM-dd HH:mm:ss")
+                    cloudtime = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")
                 };
 
                 Utils.Logs(respostaComando.getCmd(), this.equipamento);
@@ -190,7 +190,7 @@ namespace DriverFaceService.Facial.WebSocket
                 {
                     ret = descricao,
                     result = true,
-                    cloudtime = DateTime.Now.AddSeconds(0).ToString("yyyy-MM-dd HH:mm:ss"),
+                    cloudtime = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"),
                     nosenduser = true
                 };
 

@@ -53,14 +53,14 @@ namespace DriverFaceService.Facial.WebSocket
         private void ProcessarReg(JObject json)
         {
 
-            var objetoJson = JsonSerializer.Deserialize<DadosLeitor>(json.ToString(), (JsonSerializerOptions)null);
+            var objetoJson = JsonSerializer.Deserialize<DadosLeitor>(json.ToString());
             mensagem.equipamento = objetoJson.sn.ToUpper();
             retorno.NotificarLeitorConectado(mensagem, objetoJson);
         }
 
         private void ProcessarSendLog(JObject json)
         {
-            var objetoJson = JsonSerializer.Deserialize<RegistrosAcesso>(json.ToString(), (JsonSerializerOptions)null);
+            var objetoJson = JsonSerializer.Deserialize<RegistrosAcesso>(json.ToString());
             retorno.NotificarAcessoLeitor(mensagem, objetoJson);
         }
 
@@ -74,7 +74,7 @@ namespace DriverFaceService.Facial.WebSocket
 
         private void ProcessarSendUserFoto(JObject json)
         {
-            var objetoJson = JsonSerializer.Deserialize<RetornoFoto>(json.ToString(), (JsonSerializerOptions)null);
+            var objetoJson = JsonSerializer.Deserialize<RetornoFoto>(json.ToString());
 
             if (objetoJson?.record != null && objetoJson != null)
                 if (objetoJson.enrollid.ToString().Length <= 12)
@@ -93,7 +93,7 @@ namespace DriverFaceService.Facial.WebSocket
 
         private void ProcessarSendUserTodos(JObject json) {
 
-            var objetoJson = JsonSerializer.Deserialize<RetornoUsuarioCartao>(json.ToString(), (JsonSerializerOptions)null);
+            var objetoJson = JsonSerializer.Deserialize<RetornoUsuarioCartao>(json.ToString());
 
             if (objetoJson.enrollid.ToString().Length <= 12)
             {
@@ -110,7 +110,7 @@ namespace DriverFaceService.Facial.WebSocket
 
         private void ProcessarSendUserSenha(JObject json)
         {
-            var objetoJson = JsonSerializer.Deserialize<RetornoUsuarioCartao>(json.ToString(), (JsonSerializerOptions)null);
+            var objetoJson = JsonSerializer.Deserialize<RetornoUsuarioCartao>(json.ToString());
 
             if (objetoJson.enrollid.ToString().Length <= 12)
             {
@@ -127,7 +127,7 @@ namespace DriverFaceService.Facial.WebSocket
 
         private void ProcessarSendUserCartao(JObject json)
         {
-            var objetoJson = JsonSerializer.Deserialize<RetornoUsuarioCartao>(json.ToString(), (JsonSerializerOptions)null);
+            var objetoJson = JsonSerializer.Deserialize<RetornoUsuarioCartao>(json.ToString());
                         
             if (objetoJson.enrollid.ToString().Length <= 12)
             {

@@ -230,7 +230,6 @@ namespace DriverFaceService.Servico.Online
             Comandos cmdenviar = new EnviarUsuario();
             cmdenviar.idComandoPendente = dado.Id;            
             
-            var url = dado.urlPhoto;
             dado.foto = new byte[0];
             dado.TemFoto = false;
             cmdenviar = cmdenviar.MontarComando<EnviarUsuario>(dado);
@@ -268,11 +267,7 @@ namespace DriverFaceService.Servico.Online
                 svRet.OnNotificarErro += SvRet_OnNotificarErro;
                 svRet.OnNotificarColeta += SvRet_OnNotificarColeta;
                 wssv = new WebSocketServer(ConfiguracoesGerais.PortaLeitorFacial);
-                wssv.AddWebSocketService<Mensagem>("/pub/chat", () =>
-                {
-                    Mensagem mensagem = new Mensagem(svRet, AceitaConexao);
-                    return mensagem;
-                });
+                wssv.AddWebSocketService<Mensagem>("/pub/chat", () => new Mensagem(svRet, AceitaConexao));
 
                 wssv.Stop();
                 await Task.Delay(30);
@@ -719,7 +714,6 @@ namespace DriverFaceService.Servico.Online
             if (e.Lista.useduser >= e.Lista.usersize || e.Lista.usedface >= e.Lista.facesize)
             {
                 string msg = "O Leitor Facial " + e.Conexao.equipamento + " atingiu a capacidade máxima de " + e.Lista.usersize + " usuários cadastrados.";
-                string msgsemana = "O Leitor Facial atingiu a capacidade máxima de " + e.Lista.usersize + " usuários cadastrados.";
                 Utils.Erro(msg, "");
                 if (leitor.lstComandosCadastro.Count > 0)
                 {
@@ -816,8 +810,7 @@ namespace DriverFaceService.Servico.Online
         private static void EnviarDataHoraEquipamento(LeitorFacial leitor)
         {
             DateTime cloudTime = DateTime.Now;
-            DateTime agora = DateTime.Now;
-            DateTime dataAgora = agora.ToUniversalTime();
+            DateTime dataAgora = DateTime.Now.ToUniversalTime();
             if (leitor.DispositivoIntegrado != null && leitor.DispositivoIntegrado.Gmt != 0)
             {
                 cloudTime = dataAgora.AddMinutes(leitor.DispositivoIntegrado.Gmt);
@@ -1005,7 +998,7 @@ namespace DriverFaceService.Servico.Online
             }
             catch (Exception ex)
             {
-                Utils.Erro(ex, ""); ;
+                Utils.Erro(ex, "");
             }
         }
 
@@ -1041,8 +1034,8 @@ namespace DriverFaceService.Servico.Online
         {
             if (leitor.lstComandosCadastro.Count > 0 &&
                 leitor.lstComandosCadastro[0].enviado &&
-                leitor.lstComandosCadastro[0] is EnviarUsuario &&
-                ((EnviarUsuario)leitor.lstComandosCadastro[0]).enrollid == enrollid)
+                leitor.lstComandosCadastro[0] is EnviarUsuario comando &&
+                comando.enrollid == enrollid)
             {
                 OnlineControllerFace.GetInstance().Sistema.ExcluirComandoCadastro(leitor.Id, leitor.lstComandosCadastro[0].idComandoPendente);
                 leitor.lstComandosCadastro.RemoveAt(0);
@@ -1053,8 +1046,8 @@ namespace DriverFaceService.Servico.Online
         {
             if (leitor.lstComandosCadastro.Count > 0 &&
                 leitor.lstComandosCadastro[0].enviado &&
-                leitor.lstComandosCadastro[0] is ExcluirUsuario &&
-                ((ExcluirUsuario)leitor.lstComandosCadastro[0]).enrollid == enrollid)
+                leitor.lstComandosCadastro[0] is ExcluirUsuario comando &&
+                comando.enrollid == enrollid)
             {
                 OnlineControllerFace.GetInstance().Sistema.ExcluirComandoCadastro(leitor.Id, leitor.lstComandosCadastro[0].idComandoPendente);
                 leitor.lstComandosCadastro.RemoveAt(0);
@@ -1065,8 +1058,8 @@ namespace DriverFaceService.Servico.Online
         {
             if (leitor.lstComandosCadastro.Count > 0 &&
                 leitor.lstComandosCadastro[0].enviado &&
-                leitor.lstComandosCadastro[0] is EnviarUsuario &&
-                ((EnviarUsuario)leitor.lstComandosCadastro[0]).enrollid == enrollid)
+                leitor.lstComandosCadastro[0] is EnviarUsuario comando &&
+                comando.enrollid == enrollid)
             {
 
                 leitor.lstComandosCadastro[0].enviado = false;

@@ -58,7 +58,7 @@ namespace DriverFaceService.Servico.Online
                 // Startup goes ahead only when the local database loads and this machine's name
                 // matches the one configured as server. Otherwise nothing is started and the
                 // process keeps running idle.
-                if (ValidacoesIniciais() && VerificaMaquinaServidor((string)registro.UrlDBSenior))
+                if (ValidacoesIniciais() && VerificaMaquinaServidor(registro.UrlDBSenior))
                 {
                     CarregarLeitores();
                     new CarregaInformacoes().CarregaConfiguracoesGerais(registro);
@@ -129,7 +129,7 @@ namespace DriverFaceService.Servico.Online
             // General settings are loaded again here because ValidacoesIniciais has just replaced
             // the registry object.
             new CarregaInformacoes().CarregaConfiguracoesGerais(registro);
-            string nomeMaquina = (string)new CarregaInfo().CarregaNomeMaquinaServidor(registro).UrlDBSenior;
+            string nomeMaquina = new CarregaInfo().CarregaNomeMaquinaServidor(registro).UrlDBSenior;
             if (nomeServidor == nomeMaquina)
             {
                 return true;
@@ -1208,8 +1208,8 @@ namespace DriverFaceService.Servico.Online
                 {
                     // Only ExcluirUsuario commands are checked. A queued delete for this id
                     // suppresses adding the admin user.
-                    if (leitor.lstComandosCadastro.FindAll(a => (a as DriverFaceService.Facial.Comando.ExcluirUsuario) != null
-                                                            && (a as DriverFaceService.Facial.Comando.ExcluirUsuario).enrollid == usuario.IdUsuario).Any())
+                    if (leitor.lstComandosCadastro.FindAll(a => a is DriverFaceService.Facial.Comando.ExcluirUsuario excluir
+                                                            && excluir.enrollid == usuario.IdUsuario).Any())
                         return true;
                 }
             }
