@@ -36,7 +36,7 @@ namespace DriverFaceBrimeno.Record
 
                     // Projeto 1 reads the Senior platform settings. Any other value reads the
                     // patrol settings.
-                    if (_record.Projeto == 1)
+                    if (_record.Projeto == (int)Enums.TipoProjeto.DriverFacialSeniorX)
                     {
                         _record.PartnerKey = Microsoft.Win32.Registry.GetValue(key, "PartnerKey", "").ToString();
                         _record.DriverKey = Microsoft.Win32.Registry.GetValue(key, "DriverKey", "").ToString();

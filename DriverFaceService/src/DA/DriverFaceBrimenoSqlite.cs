@@ -2,6 +2,7 @@ using System.Data.Common;
 using System.Text;
 using System.Text.RegularExpressions;
 using DriverFaceService.Facial.BI.Entidade;
+using DriverFaceService.Provedor;
 using DriverFaceService.Servico;
 using DriverFaceService.Servico.BI.Entidade;
 using DriverFaceBrimeno.Entity;
@@ -110,12 +111,12 @@ namespace DriverFaceService.DA
                             {
                                 senha = device.Password;
                                 var regex = new Regex("^[0-9]+$");
-                                senha = regex.IsMatch(senha) ? senha : "123456";
-                                senha = senha.Length > 8 ? "123456" : senha;
+                                senha = regex.IsMatch(senha) ? senha : Constantes.SENHA_ADMIN_PADRAO;
+                                senha = senha.Length > 8 ? Constantes.SENHA_ADMIN_PADRAO : senha;
                             }
                             else
                             {
-                                senha = "123456";
+                                senha = Constantes.SENHA_ADMIN_PADRAO;
                             }
 
                             UpdateDevice(device, senha);
@@ -580,7 +581,7 @@ namespace DriverFaceService.DA
         {
             try
             {
-                PortaLeitorFacial = registro.PortaLeitor == null ? 7792 : registro.PortaLeitor.Valor;
+                PortaLeitorFacial = registro.PortaLeitor == null ? Constantes.PORTA_PADRAO_LEITOR_FACIAL : registro.PortaLeitor.Valor;
                 return true;
             }
             catch (Exception ex)

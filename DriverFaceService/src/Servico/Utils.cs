@@ -93,7 +93,7 @@ namespace DriverFaceService.Servico
             if (!Isnumero(cartao) || cartao.Length > 8)
                 return false;
             long numero = long.Parse(cartao);
-            return numero / 100000 <= 255 && numero % 100000 <= 65535;
+            return numero / 100000 <= 255 && numero % 100000 <= Provedor.Constantes.NUMERO_MAXIMO_WIEGAND;
         }
 
         public static bool Isnumero(string valor)

@@ -26,7 +26,7 @@ namespace DriverFaceService.Facial.Comando
             cmd = "setuserinfo";
             this.enrollid = usuario.id;
             this.name = usuario.nome;
-            this.backupnum = 50;
+            this.backupnum = (int)Enums.BackupNum.Foto;
             // This runs after name and enrollid are set because its error message reports them. On
             // rejection, record keeps its earlier value (null on a new instance) and the command
             // is still returned.

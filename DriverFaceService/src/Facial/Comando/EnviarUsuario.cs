@@ -36,7 +36,7 @@ namespace DriverFaceService.Facial.Comando
             string hexFoto = ReceberFoto(cadastro.foto);
             if (!string.IsNullOrEmpty(hexFoto))
             {
-                this.backupnum = 50;
+                this.backupnum = (int)Enums.BackupNum.Foto;
                 this.record = hexFoto;
             }
             else {
@@ -79,7 +79,7 @@ namespace DriverFaceService.Facial.Comando
             string hexFoto = ReceberFoto(usuario.foto);
             if (!string.IsNullOrEmpty(hexFoto))
             {
-                this.backupnum = 50;
+                this.backupnum = (int)Enums.BackupNum.Foto;
                 this.record = hexFoto;
             }
             else
@@ -95,7 +95,7 @@ namespace DriverFaceService.Facial.Comando
                 // Values up to 65535 go out as parsed, and larger ones go through
                 // ConvertWg26toWg10 first. For example, "65535" is sent as is and "65536" is
                 // converted.
-                this.card = long.Parse(usuario.cartao) > 65535 ? long.Parse(Servico.Utils.ConvertWg26toWg10(usuario.cartao)) : long.Parse(usuario.cartao);                
+                this.card = long.Parse(usuario.cartao) > Provedor.Constantes.NUMERO_MAXIMO_WIEGAND ? long.Parse(Servico.Utils.ConvertWg26toWg10(usuario.cartao)) : long.Parse(usuario.cartao);                
             }
             else {
                 this.card = 0;

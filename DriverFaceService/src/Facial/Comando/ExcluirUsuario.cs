@@ -20,7 +20,7 @@ namespace DriverFaceService.Facial.Comando
             this.cmd = "deleteuser";
             // o must be a boxed long. A boxed int or null throws at the (long) cast.
             this.enrollid = (long)o;            
-            this.backupnum = 13;
+            this.backupnum = (int)Enums.BackupNum.Todos;
             return (T)(object)this;
         }
     }

@@ -19,7 +19,7 @@ namespace DriverFaceService.Facial.Comando
             cmd = "getuserinfo";
             enrollid = (long)o;
             // backupnum 50 asks for the photo record, matching EnviarFoto. o must be a boxed long.
-            backupnum = 50;
+            backupnum = (int)Enums.BackupNum.Foto;
             return (T)(object)this;
         }
     }

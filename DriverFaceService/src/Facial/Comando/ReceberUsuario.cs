@@ -18,7 +18,7 @@ namespace DriverFaceService.Facial.Comando
             cmd = "getuserinfo";
             enrollid = (long)o;
             // Same cmd as ReceberFoto but with backupnum 0. o must be a boxed long.
-            backupnum = 0;
+            backupnum = (int)Enums.BackupNum.TodosDados;
             return (T)(object)this;
         }
     }

@@ -43,10 +43,10 @@ namespace DriverFaceService.Facial.WebSocket
         private void IniciarTiposSendUserBackupnum()
         {
             TiposSendUserBackupnum = new Dictionary<string, Action<JObject>>();
-            TiposSendUserBackupnum.Add("50", ProcessarSendUserFoto);
-            TiposSendUserBackupnum.Add("11", ProcessarSendUserCartao);
-            TiposSendUserBackupnum.Add("10", ProcessarSendUserSenha);
-            TiposSendUserBackupnum.Add("0", ProcessarSendUserTodos);
+            TiposSendUserBackupnum.Add(((int)Enums.BackupNum.Foto).ToString(), ProcessarSendUserFoto);
+            TiposSendUserBackupnum.Add(((int)Enums.BackupNum.Cartao).ToString(), ProcessarSendUserCartao);
+            TiposSendUserBackupnum.Add(((int)Enums.BackupNum.Senha).ToString(), ProcessarSendUserSenha);
+            TiposSendUserBackupnum.Add(((int)Enums.BackupNum.TodosDados).ToString(), ProcessarSendUserTodos);
         }
 
 

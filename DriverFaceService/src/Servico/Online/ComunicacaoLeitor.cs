@@ -87,13 +87,13 @@ namespace DriverFaceService.Servico.Online
             {
                 switch (item.IdTipoComando)
                 {
-                    case 1: // INCLUIR                        
+                    case (int)Constantes.TipoManutencao.EnviarFaces: // INCLUIR                        
                         comando = GerarComandoEnvio(item);
                         break;
-                    case 2: // EXCLUIR                        
+                    case (int)Constantes.TipoManutencao.ExcluirFaces: // EXCLUIR                        
                         comando = GerarComandoExclusao(item);
                         break;
-                    case 8: // EXCLUSÃO TODOS                        
+                    case (int)Constantes.TipoManutencao.excluirTodos: // EXCLUSÃO TODOS                        
                         comando = GerarComandoExclusaoTodos(item);
                         break;
                 }
@@ -172,16 +172,16 @@ namespace DriverFaceService.Servico.Online
             {
                 switch (item.IdTipoComando)
                 {
-                    case 1: // INCLUIR                        
+                    case (int)Constantes.TipoManutencao.EnviarFaces: // INCLUIR                        
                         comando = await gerarComandoEnvioAsync(item);
                         break;
-                    case 9: // Atualizar                        
+                    case (int)Constantes.TipoManutencao.UsuarioSemFoto: // Atualizar                        
                         comando = gerarComandoSemFoto(item);
                         break;
-                    case 2: // EXCLUIR                        
+                    case (int)Constantes.TipoManutencao.ExcluirFaces: // EXCLUIR                        
                         comando = gerarComandoExclusao(item);
                         break;
-                    case 8: // EXCLUSÃO TODOS                        
+                    case (int)Constantes.TipoManutencao.excluirTodos: // EXCLUSÃO TODOS                        
                         comando = gerarComandoExclusaoTodos(item);
                         break;
                 }
@@ -438,12 +438,12 @@ namespace DriverFaceService.Servico.Online
                 }
                 else
                 {
-                    if (acesso.@event == 0 && leitor.acessoAtual.Resposta != null)
+                    if (acesso.@event == (int)ConstanteFacial.Eventos.PortaFechada && leitor.acessoAtual.Resposta != null)
                     {
                         leitor.acessoAtual.Resposta = null;
                         return;
                     }
-                    if (acesso.@event == 5)
+                    if (acesso.@event == (int)ConstanteFacial.Eventos.PortaViolada)
                     {
                         if (leitor.acessoAtual.Resposta != null)
                         {
@@ -728,17 +728,17 @@ namespace DriverFaceService.Servico.Online
 
         private static void VerificarBackupNum(DadoListaUsuario item, Usuario usuario)
         {
-            if (item.backupnum == 50)
+            if (item.backupnum == (int)Enums.BackupNum.Foto)
             {
                 usuario.possuiFoto = true;
             }
 
-            if (item.backupnum == 11)
+            if (item.backupnum == (int)Enums.BackupNum.Cartao)
             {
                 usuario.possuiCartao = true;
             }
 
-            if (item.backupnum == 10)
+            if (item.backupnum == (int)Enums.BackupNum.Senha)
             {
                 usuario.possuiSenha = true;
             }
@@ -897,7 +897,7 @@ namespace DriverFaceService.Servico.Online
                         return;
                     }
 
-                    if (e.Usuario.backupnum == 50 && !e.Usuario.result && e.Usuario.msg.ToLower().Contains("face is double"))
+                    if (e.Usuario.backupnum == (int)Enums.BackupNum.Foto && !e.Usuario.result && e.Usuario.msg.ToLower().Contains("face is double"))
                     {
                         if (leitor.Cliente.State != WebSocketSharp.WebSocketState.Open)
                         {

@@ -89,7 +89,7 @@ namespace DriverFaceService.Servico.Online
                         } else if ((DateTime.Now - data).TotalSeconds % 20 == 0)
                         {
                             Utils.Erro("Os dispositivos ainda não foram carregados.");
-                        } else if ((DateTime.Now - data).TotalSeconds > 60)
+                        } else if ((DateTime.Now - data).TotalSeconds > Provedor.Constantes.SEGUNDOS_MAXIMO_ESPERA)
                         {
                             Utils.Erro("O Driver será reiniciado, pois os dispositivos não foram carregados.");
                             Environment.Exit(1); // reiniciando o programa
@@ -396,7 +396,7 @@ namespace DriverFaceService.Servico.Online
 
                                     if (cartaoAceito && new DriverFaceBrimenoSqlite().RegistraPessoa(e.IdDevice, person))
                                     {
-                                        if (new DriverFaceBrimenoSqlite().InserirComando(leitorFacial, person, 1, SaidaWiegand26(leitorFacial)))
+                                        if (new DriverFaceBrimenoSqlite().InserirComando(leitorFacial, person, (int)Provedor.Constantes.TipoManutencao.EnviarFaces, SaidaWiegand26(leitorFacial)))
                                         {
                                             new DriverFaceBrimeno.Utils().LogInfo($"Pessoa cadastrada na base do Driver > [id: {person.personId} - cartão: {person.card.cardNumber}] - '{person.name}'", e.IdDevice.ToString());
 
@@ -541,7 +541,7 @@ namespace DriverFaceService.Servico.Online
                                 // For door devices, server validation is sent again with the
                                 // sensor setting and one release is issued before the full
                                 // configuration is restored.
-                                leitorFacial.Cliente.EnviarConfiguracoesServidor(new DriverFaceService.Facial.Comando.ServidorValida(0, 1, BuscarTipoSensor(leitorFacial)));
+                                leitorFacial.Cliente.EnviarConfiguracoesServidor(new DriverFaceService.Facial.Comando.ServidorValida((int)Extensiveis.ServidorValida.OFFLINE, 1, BuscarTipoSensor(leitorFacial)));
                                 comunicacaoLeitor.LiberarAcesso(leitorFacial);
                                 Thread.Sleep(200);
                             }
@@ -610,7 +610,7 @@ namespace DriverFaceService.Servico.Online
 
                 foreach (var person in personsWithoutPhoto)
                 {
-                    Sistema.InserirComando(leitor, person, 1, SaidaWiegand26(leitor));
+                    Sistema.InserirComando(leitor, person, (int)Provedor.Constantes.TipoManutencao.EnviarFaces, SaidaWiegand26(leitor));
                 }
 
                 leitor.lstComandosCadastro.AddRange(await comunicacaoLeitor.GerarComandosCadastro(new DriverFaceService.DA.DriverFaceBrimenoSqlite().ListarComandosCadastros(leitor.Id)));
@@ -656,7 +656,7 @@ namespace DriverFaceService.Servico.Online
                                     if (leitoraDeCracha.ReaderTechnology.Equals(item.CardTechnology))
                                     {
                                         Sistema.InserirCartao(leitor.Id, item.OwnerId, item.CardNumber, item.Name);
-                                        Sistema.InserirComando(leitor, FormarPessoaSemCartao(item), 1, SaidaWiegand26(leitor));
+                                        Sistema.InserirComando(leitor, FormarPessoaSemCartao(item), (int)Provedor.Constantes.TipoManutencao.EnviarFaces, SaidaWiegand26(leitor));
 
                                         await EnviarCartaoLeitorFacial(leitor, item.Name);
                                     }
@@ -759,14 +759,14 @@ namespace DriverFaceService.Servico.Online
 
                         // This default command carries the sensor type read from the device's
                         // TIPO_SENSOR property. It is replaced below when the device is a door.
-                        DriverFaceService.Facial.Comando.ServidorValida faceValida = new DriverFaceService.Facial.Comando.ServidorValida(0, 1, BuscarTipoSensor(leitorFacial));
+                        DriverFaceService.Facial.Comando.ServidorValida faceValida = new DriverFaceService.Facial.Comando.ServidorValida((int)Extensiveis.ServidorValida.OFFLINE, 1, BuscarTipoSensor(leitorFacial));
                         DriverFaceBrimeno.Entity.Reader facial = comunicacaoLeitor.BuscarFacial(leitorFacial);
 
                         if (leitorFacial.TipoEquipamento == DriverFaceService.Servico.BI.Entidade.Extensiveis.Tipo.Porta)
                         {
                             // For door-type devices the release uses 99 as the second argument and
                             // no sensor, and the re-release period rises from 1.3 s to 60 s.
-                            faceValida = new DriverFaceService.Facial.Comando.ServidorValida(0, 99, 0);
+                            faceValida = new DriverFaceService.Facial.Comando.ServidorValida((int)Extensiveis.ServidorValida.OFFLINE, 99, (int)Extensiveis.TipoSensor.Sem_Sensor_Porta);
                             tempoTrackerLoop = 60000;
                         }
 
@@ -1236,7 +1236,7 @@ namespace DriverFaceService.Servico.Online
             }
             else
             {
-                usuarioBanco.IdUsuario = 999;
+                usuarioBanco.IdUsuario = Provedor.Constantes.ID_CARTAO_ADMIN;
             }
         }
 
@@ -1475,7 +1475,7 @@ namespace DriverFaceService.Servico.Online
                             {
                                 if (new DriverFaceBrimenoSqlite().RegistraPessoa(e.IdDevice, e.Person))
                                 {
-                                    if (new DriverFaceBrimenoSqlite().InserirComando(leitorFacial, e.Person, 1, SaidaWiegand26(leitorFacial)))
+                                    if (new DriverFaceBrimenoSqlite().InserirComando(leitorFacial, e.Person, (int)Provedor.Constantes.TipoManutencao.EnviarFaces, SaidaWiegand26(leitorFacial)))
                                     {
                                         new DriverFaceBrimeno.Utils().LogInfo($"Usuário registrado com sucesso > [id: {e.Person.personId} - cartão: {e.Person.card.cardNumber}] - '{e.Person.name}'", leitorFacial.Id.ToString());
 
@@ -1623,7 +1623,7 @@ namespace DriverFaceService.Servico.Online
                                 // When RegistraPessoa fails, the pendency is left unfinalized.
                                 if (Sistema.RegistraPessoa(e.IdDevice, e.Person))
                                 {
-                                    if (Sistema.InserirComando(leitorFacial, e.Person, 1, SaidaWiegand26(leitorFacial)))
+                                    if (Sistema.InserirComando(leitorFacial, e.Person, (int)Provedor.Constantes.TipoManutencao.EnviarFaces, SaidaWiegand26(leitorFacial)))
                                     {
                                         leitorFacial.lstComandosCadastro.AddRange(await comunicacaoLeitor.GerarComandosCadastro(new DriverFaceService.DA.DriverFaceBrimenoSqlite().ListarComandosCadastros(e.IdDevice, Convert.ToInt64(e.Person.card.cardNumber))));
                                         comunicacaoLeitor.ExecutarComando(leitorFacial);
@@ -1697,7 +1697,7 @@ namespace DriverFaceService.Servico.Online
                 // Without properties, the defaults built here are sent as they are.
                 if (leitor.Cliente != null && leitor.Cliente.State == WebSocketSharp.WebSocketState.Open && leitor.DispositivoIntegrado != null)
                 {
-                    var servidorValida = new DriverFaceService.Facial.Comando.ServidorValida(0, 1, 0);
+                    var servidorValida = new DriverFaceService.Facial.Comando.ServidorValida((int)Extensiveis.ServidorValida.OFFLINE, 1, (int)Extensiveis.TipoSensor.Sem_Sensor_Porta);
                     var configLeitor = new DriverFaceService.Facial.Comando.ConfiguracaoLeituraCartao(2, 0, 1);
                     var propriedades = leitor?.DispositivoIntegrado?.extensibleConfiguration?.extensiblePropertyList;
 
@@ -1877,13 +1877,13 @@ namespace DriverFaceService.Servico.Online
                 if (propriedadeTipo.value.Equals(((int)DriverFaceService.Servico.BI.Entidade.Extensiveis.Tipo.Catraca_Easy).ToString()))
                 {
                     leitor.TipoEquipamento = DriverFaceService.Servico.BI.Entidade.Extensiveis.Tipo.Catraca_Easy;
-                    cmdServerValida = new DriverFaceService.Facial.Comando.ServidorValida(2, 1, 0);
+                    cmdServerValida = new DriverFaceService.Facial.Comando.ServidorValida((int)Extensiveis.ServidorValida.ONLINEOFFLINE, 1, (int)Extensiveis.TipoSensor.Sem_Sensor_Porta);
                 }
                 else if (propriedadeTipo.value.Equals(((int)DriverFaceService.Servico.BI.Entidade.Extensiveis.Tipo.Porta).ToString()))
                 {
                     leitor.TipoEquipamento = DriverFaceService.Servico.BI.Entidade.Extensiveis.Tipo.Porta;
 
-                    cmdServerValida = new DriverFaceService.Facial.Comando.ServidorValida(2, TempoPorta(propriedades), BuscarTipoSensor(leitor));
+                    cmdServerValida = new DriverFaceService.Facial.Comando.ServidorValida((int)Extensiveis.ServidorValida.ONLINEOFFLINE, TempoPorta(propriedades), BuscarTipoSensor(leitor));
                 }
             }
         }
