@@ -4,7 +4,7 @@ using LeitorStub;
 namespace DriverFaceTests
 {
     /// <summary>
-    /// Jobs 16 and 17: records of the door reader answered and posted to the platform.
+    /// Records of the door reader answered and posted to the platform.
     /// </summary>
     public class AcessoTests : IAsyncLifetime
     {

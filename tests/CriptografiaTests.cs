@@ -4,7 +4,7 @@ using DriverFaceService.DriverFaceConfig.Negocio;
 namespace DriverFaceTests
 {
     /// <summary>
-    /// Job 19: a password encrypted by one instance comes back from another; text that is not
+    /// A password encrypted by one instance comes back from another; text that is not
     /// its output is refused.
     /// </summary>
     public class CriptografiaTests

@@ -6,7 +6,7 @@ using LeitorStub;
 namespace DriverFaceTests
 {
     /// <summary>
-    /// Jobs 4, 5 and 11 to 15: device pendencies carried to the reader and their outcome back.
+    /// Device pendencies carried to the reader and their outcome back.
     /// </summary>
     public class DispositivosTests : IAsyncLifetime
     {

@@ -10,7 +10,7 @@ using PlataformaStub;
 namespace DriverFaceTests
 {
     /// <summary>
-    /// Jobs 1 to 3: the start, a reader dialling in, a reader dropping and the platform's
+    /// The start, a reader dialling in, a reader dropping and the platform's
     /// WebSocket coming back.
     /// </summary>
     public class InicioTests

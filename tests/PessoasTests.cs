@@ -5,7 +5,7 @@ using LeitorStub;
 namespace DriverFaceTests
 {
     /// <summary>
-    /// Jobs 6 to 10: people carried from a platform pendency to the reader and the outcome back.
+    /// People carried from a platform pendency to the reader and the outcome back.
     /// </summary>
     public class PessoasTests : IAsyncLifetime
     {

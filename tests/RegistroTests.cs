@@ -5,7 +5,7 @@ using RegistroDriverFace.Entidade;
 namespace DriverFaceTests
 {
     /// <summary>
-    /// Job 18: the settings library against the registry stand-in, on a scratch settings file.
+    /// The settings library against the registry stand-in, on a scratch settings file.
     /// </summary>
     public class RegistroTests
     {

@@ -4,7 +4,7 @@ using SkiaSharp;
 namespace DriverFaceTests
 {
     /// <summary>
-    /// The card and photo rules the jobs rest on.
+    /// The card and photo rules the service rests on.
     /// </summary>
     public class UtilsTests
     {
