@@ -22,7 +22,7 @@ namespace DriverFaceService.Facial.WebSocket
 
         public string Ip { get; set; }
         public string equipamento { get; set; }
-        public ServiceEventos svRetorno;
+        public ServiceEventos serviceEventos;
 
         private Dictionary<string, Action<JObject>> mensagemEntrada;
 
@@ -31,9 +31,9 @@ namespace DriverFaceService.Facial.WebSocket
         {
             this.aceitaConexao = aceitaConexao;
             this.equipamento = "";
-            this.svRetorno = serviceEventos;
-            serviceComando = new ServiceComando(this, this.svRetorno);
-            serviceRetorno = new ServiceRetorno(this, this.svRetorno);
+            this.serviceEventos = serviceEventos;
+            serviceComando = new ServiceComando(this, this.serviceEventos);
+            serviceRetorno = new ServiceRetorno(this, this.serviceEventos);
             IniciarMensagemEntrada();
         }
 
@@ -52,7 +52,7 @@ namespace DriverFaceService.Facial.WebSocket
             }
             catch (Exception err)
             {
-                svRetorno.NotificarErro(false, this);
+                serviceEventos.NotificarErro(false, this);
                 DriverFaceService.Servico.Utils.Erro("tratarRetorno: " + err.Message);
                 DriverFaceService.Servico.Utils.Erro(err.StackTrace);
                 this.FecharConexaoLeitor();
@@ -94,7 +94,7 @@ namespace DriverFaceService.Facial.WebSocket
                     }
                     catch (Exception err)
                     {
-                        svRetorno.NotificarErro(false, this);
+                        serviceEventos.NotificarErro(false, this);
                         Utils.Erro("OnMessage: " + err.Message);
                         Utils.Erro(err.StackTrace);
                         this.FecharConexaoLeitor();
@@ -110,7 +110,7 @@ namespace DriverFaceService.Facial.WebSocket
             {
                 if (this.aceitaConexao)
                 {
-                    svRetorno.NotificarStatusEquipamento(true, this);
+                    serviceEventos.NotificarStatusEquipamento(true, this);
                     IgnoreExtensions = true;
                     this.Ip = this.Context.UserEndPoint.Address.ToString();
                 }
@@ -127,7 +127,7 @@ namespace DriverFaceService.Facial.WebSocket
         {
             try
             {
-                svRetorno.NotificarErro(false, this);
+                serviceEventos.NotificarErro(false, this);
             }
             catch (Exception err)
             {
@@ -150,7 +150,7 @@ namespace DriverFaceService.Facial.WebSocket
             }
             catch (Exception e)
             {
-                svRetorno.NotificarErro(false, this);
+                serviceEventos.NotificarErro(false, this);
                 Utils.Erro("Erro em enviar comando: " + e.Message + "");
                 Utils.Erro(e.StackTrace);
                 this.FecharConexaoLeitor();
@@ -175,7 +175,7 @@ namespace DriverFaceService.Facial.WebSocket
             }
             catch (Exception e)
             {
-                svRetorno.NotificarErro(false, this);
+                serviceEventos.NotificarErro(false, this);
                 Utils.Erro("Erro em enviar comando: " + e.Message + "");
                 Utils.Erro(e.StackTrace);
                 this.FecharConexaoLeitor();
@@ -200,7 +200,7 @@ namespace DriverFaceService.Facial.WebSocket
             }
             catch (Exception e)
             {
-                svRetorno.NotificarErro(false, this);
+                serviceEventos.NotificarErro(false, this);
                 Utils.Erro("Erro em enviar comando: " + e.Message + "");
                 Utils.Erro(e.StackTrace);
                 this.FecharConexaoLeitor();
@@ -224,7 +224,7 @@ namespace DriverFaceService.Facial.WebSocket
             }
             catch (Exception e)
             {
-                svRetorno.NotificarErro(false, this);
+                serviceEventos.NotificarErro(false, this);
                 Utils.Erro("Erro em enviar comando: " + e.Message + "");
                 Utils.Erro(e.StackTrace);
                 this.FecharConexaoLeitor();
@@ -271,7 +271,7 @@ namespace DriverFaceService.Facial.WebSocket
             }
             catch (Exception e)
             {
-                svRetorno.NotificarErro(false, this);
+                serviceEventos.NotificarErro(false, this);
                 Utils.Erro("Erro em enviar comando: " + e.Message + "");
                 Utils.Erro(e.StackTrace);
                 this.FecharConexaoLeitor();
@@ -291,7 +291,7 @@ namespace DriverFaceService.Facial.WebSocket
             }
             catch (Exception e)
             {
-                svRetorno.NotificarErro(false, this);
+                serviceEventos.NotificarErro(false, this);
                 Utils.Erro("Erro em enviar comando: " + e.Message + "");
                 Utils.Erro(e.StackTrace);
                 this.FecharConexaoLeitor();

@@ -252,22 +252,22 @@ namespace DriverFaceService.Servico.Online
         {
             try
             {
-                ServiceEventos svRet = new ServiceEventos();
-                svRet.OnNotificarLeitorConectado += OnLeitorConectado;
-                svRet.OnNotificarRegistroAcesso += Leitor_VerificarAcesso;
-                svRet.OnNotificarCadastroUsuario += OnCadastroUsuario;
-                svRet.OnNotificaListaRetorno += OnTratalistaRetorno;
-                svRet.OnNotificaReceberCapacidadeLeitor += OnReceberCapacidadeLeitor;
-                svRet.OnNotificarReceberUsuarioLeitor += OnUsuarioRecebidoLeitor;
-                svRet.OnNotificarExcluirUsuario += OnNotificarExcluirFuncionario;
-                svRet.OnExcluirTodos += OnExcluirTodos;
-                svRet.OnNotificarRetornoUsuario += OnRetornoUsuario;
-                svRet.OnNotificarRetornoNovoUsuario += OnRetornoNovoUsuario;
-                svRet.OnNotificarReceberFoto += OnReceberUsuarioFoto;
-                svRet.OnNotificarErro += SvRet_OnNotificarErro;
-                svRet.OnNotificarColeta += SvRet_OnNotificarColeta;
+                ServiceEventos serviceEventos = new ServiceEventos();
+                serviceEventos.OnNotificarLeitorConectado += OnLeitorConectado;
+                serviceEventos.OnNotificarRegistroAcesso += Leitor_VerificarAcesso;
+                serviceEventos.OnNotificarCadastroUsuario += OnCadastroUsuario;
+                serviceEventos.OnNotificaListaRetorno += OnTratalistaRetorno;
+                serviceEventos.OnNotificaReceberCapacidadeLeitor += OnReceberCapacidadeLeitor;
+                serviceEventos.OnNotificarReceberUsuarioLeitor += OnUsuarioRecebidoLeitor;
+                serviceEventos.OnNotificarExcluirUsuario += OnNotificarExcluirFuncionario;
+                serviceEventos.OnExcluirTodos += OnExcluirTodos;
+                serviceEventos.OnNotificarRetornoUsuario += OnRetornoUsuario;
+                serviceEventos.OnNotificarRetornoNovoUsuario += OnRetornoNovoUsuario;
+                serviceEventos.OnNotificarReceberFoto += OnReceberUsuarioFoto;
+                serviceEventos.OnNotificarErro += ServiceEventos_OnNotificarErro;
+                serviceEventos.OnNotificarColeta += ServiceEventos_OnNotificarColeta;
                 wssv = new WebSocketServer(ConfiguracoesGerais.PortaLeitorFacial);
-                wssv.AddWebSocketService<Mensagem>("/pub/chat", () => new Mensagem(svRet, AceitaConexao));
+                wssv.AddWebSocketService<Mensagem>("/pub/chat", () => new Mensagem(serviceEventos, AceitaConexao));
 
                 wssv.Stop();
                 await Task.Delay(30);
@@ -282,7 +282,7 @@ namespace DriverFaceService.Servico.Online
                 return false;
             }
         }
-        private void SvRet_OnNotificarColeta(object sender, NotificarColetaRegistrosAcessos e)
+        private void ServiceEventos_OnNotificarColeta(object sender, NotificarColetaRegistrosAcessos e)
         {
             int pendencia = 0;
             try
@@ -845,7 +845,7 @@ namespace DriverFaceService.Servico.Online
             return false;
         }
 
-        private void SvRet_OnNotificarErro(object sender, NotificarErro e)
+        private void ServiceEventos_OnNotificarErro(object sender, NotificarErro e)
         {
             try
             {
