@@ -206,11 +206,11 @@ namespace DriverFaceService.Facial.WebSocket
                 Utils.Erro(" Não gerou evento OnNotificaListaRetorno \n\r" + ex.StackTrace, "");
             }
         }
-        public void NotificarCapacidadeLeitor(RetornoCapacidadeLeitor lista, Mensagem conexao)
+        public void NotificarCapacidadeLeitor(RetornoCapacidadeLeitor capacidade, Mensagem conexao)
         {
             try
             {
-                NotificaReceberCapacidadeLeitor args = new NotificaReceberCapacidadeLeitor(lista, conexao);
+                NotificaReceberCapacidadeLeitor args = new NotificaReceberCapacidadeLeitor(capacidade, conexao);
                 if (OnNotificaReceberCapacidadeLeitor != null)
                 {
                     OnNotificaReceberCapacidadeLeitor.Invoke(typeof(ComunicacaoLeitor), args);

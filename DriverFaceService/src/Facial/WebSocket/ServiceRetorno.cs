@@ -160,8 +160,8 @@ public class ServiceRetorno
     /// <param name="json">retorno da capacidade do leitor</param>
     private void ProcessarCapacidadeLeitor(JObject json)
     {
-        using var lista = JsonSerializer.Deserialize<RetornoCapacidadeLeitor>(json.ToString());
-        retorno.NotificarCapacidadeLeitor(lista, mensagem);
+        using var capacidade = JsonSerializer.Deserialize<RetornoCapacidadeLeitor>(json.ToString());
+        retorno.NotificarCapacidadeLeitor(capacidade, mensagem);
     }
     private void ProcessarComandoSemEvento(JObject json)
     {

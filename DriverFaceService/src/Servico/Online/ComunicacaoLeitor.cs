@@ -711,9 +711,9 @@ namespace DriverFaceService.Servico.Online
                 return;
             }
 
-            if (e.Lista.useduser >= e.Lista.usersize || e.Lista.usedface >= e.Lista.facesize)
+            if (e.Capacidade.useduser >= e.Capacidade.usersize || e.Capacidade.usedface >= e.Capacidade.facesize)
             {
-                string msg = "O Leitor Facial " + e.Conexao.equipamento + " atingiu a capacidade máxima de " + e.Lista.usersize + " usuários cadastrados.";
+                string msg = "O Leitor Facial " + e.Conexao.equipamento + " atingiu a capacidade máxima de " + e.Capacidade.usersize + " usuários cadastrados.";
                 Utils.Erro(msg, "");
                 if (leitor.lstComandosCadastro.Count > 0)
                 {

@@ -3,25 +3,25 @@ using DriverFaceService.Facial.Comando;
 namespace DriverFaceService.Facial.WebSocket.Eventos;
 
 /// <summary>
-/// Reply to getdevcap. Despite its name, Lista is a single capacity record.
+/// Reply to getdevcap: one capacity record.
 /// </summary>
 public class NotificaReceberCapacidadeLeitor : EventArgs
 {
-    private RetornoCapacidadeLeitor lista;
+    private RetornoCapacidadeLeitor capacidade;
     public Mensagem Conexao { get; set; }
     /// <summary>
     /// retorno para notificar a quem consumir a livraria sobre a capacidade do leitor
     /// </summary>
-    /// <param name="lista">retorno do comando getdevcap</param>
-    public NotificaReceberCapacidadeLeitor(RetornoCapacidadeLeitor lista, Mensagem conexao)
+    /// <param name="capacidade">retorno do comando getdevcap</param>
+    public NotificaReceberCapacidadeLeitor(RetornoCapacidadeLeitor capacidade, Mensagem conexao)
     {
         Conexao = conexao;
-        Lista = lista;
+        Capacidade = capacidade;
     }
 
-    public RetornoCapacidadeLeitor Lista
+    public RetornoCapacidadeLeitor Capacidade
     {
-        get => lista;
-        set => lista = value;
+        get => capacidade;
+        set => capacidade = value;
     }
 }
