@@ -656,7 +656,7 @@ namespace DriverFaceService.Servico.Online
                                     if (leitoraDeCracha.ReaderTechnology.Equals(item.CardTechnology))
                                     {
                                         Sistema.InserirCartao(leitor.Id, item.OwnerId, item.CardNumber, item.Name);
-                                        Sistema.InserirComando(leitor, FormarPessoaSemCartao(item), (int)Provedor.Constantes.TipoManutencao.EnviarFaces, SaidaWiegand26(leitor));
+                                        Sistema.InserirComando(leitor, FormarPessoaSemFoto(item), (int)Provedor.Constantes.TipoManutencao.EnviarFaces, SaidaWiegand26(leitor));
 
                                         await EnviarCartaoLeitorFacial(leitor, item.Name);
                                     }
@@ -726,7 +726,7 @@ namespace DriverFaceService.Servico.Online
         /// Builds a Person that has only a name and card, without a personId, for cards that arrive
         /// in a release list. Any failure leaves a partly filled Person, which is still returned.
         /// </summary>
-        private DriverFaceBrimeno.Entity.Person FormarPessoaSemCartao(DriverFaceBrimeno.Entity.AccessCard item)
+        private DriverFaceBrimeno.Entity.Person FormarPessoaSemFoto(DriverFaceBrimeno.Entity.AccessCard item)
         {
             DriverFaceBrimeno.Entity.Person person = new DriverFaceBrimeno.Entity.Person();
 
